@@ -1,0 +1,644 @@
+using Brirarel.Client;
+using Brirarel.Common;
+using Brirarel.Devices;
+using VelraRia.SDK;
+using TelnoLio.Taurus.Roles.NetCenter.Drivers;
+using TelnoLio.Taurus.Roles.NetCenter;
+using VelraRia.Devices;
+using Brirarel;
+using TelnoLio.Taurus.Logging;
+
+namespace VelraRia.Devices
+{
+    /// <summary>
+    /// Bridges the platform's registrator device to the video server over REST, keeping a
+    /// background connection loop and mapping server events onto the active cameras.
+    /// </summary>
+    public class Registrator : RegistratorInfo
+    {
+        public List<Camera> CameraList { get; } = new List<Camera>();
+        /// <summary>
+        /// Rebuilt from the server config on every successful connect; guarded by locking the
+        /// dictionary itself because the connection loop writes it while other callers read it.
+        /// </summary>
+        private readonly Dictionary<Guid, CamInfo_brirarel> _availableCamsInfo = new Dictionary<Guid, CamInfo_brirarel>();
+        /// <summary>
+        /// Keyed by the camera GUID parsed from GUIDC; only active cameras are added, so events for
+        /// any other channel are dropped.
+        /// </summary>
+        private readonly Dictionary<Guid, Camera> _usedCams = new Dictionary<Guid, Camera>();
+
+        IBrirarelEvents? _IEvents;
+
+        /// <summary>
+        /// Проверка Connect
+        /// </summary>
+        private CancellationTokenSource? _connectCts;
+        private Task? _checkConnection;
+
+        /// <summary>
+        /// Получение событий
+        /// </summary>
+        private CancellationTokenSource? _eventsCts;
+        public RegistratorState State { get; set; } = RegistratorState.IsNotActive;
+
+        private VelraRia.SDK.RestApiProxy _restApi;
+
+        /// <summary>
+        /// Guarded by this dictionary's own lock, because the connection loop rewrites the camera
+        /// list while other callers read it.
+        /// </summary>
+        Dictionary<int, int> _ptzSessions = new Dictionary<int, int>();
+
+        AsyncLock _locker = new AsyncLock();
+        EventProcessor _eventProcessor = new EventProcessor();
+
+        public Registrator(Device device) : base(device)
+        {
+            MaxServerDeltaTime = 3;
+            AutoSyncServerTime = true;
+        }
+
+        /// <summary>
+        /// Максимально допустимое время рассинхронизации между ПК сервером и текущим временем
+        /// </summary>
+        public int MaxServerDeltaTime
+        {
+            get;
+        }
+
+        public bool AutoSyncServerTime
+        {
+            get;
+        }
+
+        #region Управление устройством
+        /// <summary>
+        /// Errors are logged rather than thrown, so one camera with a malformed GUIDC is skipped
+        /// while the rest are still registered and the connection loop still starts.
+        /// </summary>
+        public void Initialize(IBrirarelEvents events)
+        {
+            try
+            {
+                _IEvents = events;
+
+                // The REST proxy must exist before StartCommunication, since the connection loop
+                // calls it straight away.
+                _restApi = new RestApiProxy(Login, Password);
+                _usedCams.Clear();
+                foreach (var cam in CameraList)
+                {
+                    try
+                    {
+                        if (cam.IsActive)
+                        {
+                            // Guid.Parse throws on a malformed GUIDC, and Add throws on a
+                            // duplicate; either one skips only that camera.
+                            _usedCams.Add(Guid.Parse(cam.GUIDC), cam);
+                            _ = cam.CameraInizializeEvents(_IEvents, this);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Utils.ErrorEvent("Reg inizialize: " + ex.Message + ", source: " + ex.Source);
+                    }
+                }
+
+                StartCommunication();
+
+            }
+            catch (Exception ex)
+            {
+                Utils.ErrorEvent($"Reg inizialize: {ex.Message}, source: {ex.Source}, Inner: {ex.InnerException}");
+            }
+        }
+
+        /// <summary>
+        /// Unsubscribes before stopping the loop, so no server event reaches cameras while the
+        /// registrator is being torn down.
+        /// </summary>
+        public void DoDone()
+        {
+            _eventProcessor.OnEventMsg -= OnEventMsg;
+            StopCommunication();
+            if (IsActive)
+            {
+                Disconnect(true);
+            }
+            _restApi.Dispose();
+
+        }
+
+        /// <summary>
+        /// Calling this a second time does nothing while a loop is running, so Initialize cannot
+        /// start two connection loops.
+        /// </summary>
+        private void StartCommunication()
+        {
+            if (_connectCts != null)
+            {
+                return;
+            }
+
+            _connectCts = new CancellationTokenSource();
+
+            // The loop receives the source itself rather than reading the field, so it keeps its
+            // token after StopCommunication nulls the field.
+            _checkConnection = Task.Run(() => ConnectionThreadRoutine(_connectCts),
+                 _connectCts.Token);
+        }
+
+        private void StopCommunication()
+        {
+            if (_connectCts == null)
+            {
+                return;
+            }
+
+            // After this the field is null, so the PTZ, record, macro and archive methods below
+            // throw until communication is started again.
+            _connectCts.Cancel();
+            _connectCts.Dispose();
+            _connectCts = null;
+            
+        }
+
+        /// <summary>
+        /// async void: exceptions that escape the loop are not observed by Task.Run, which is why
+        /// every iteration catches everything.
+        /// </summary>
+        private async void ConnectionThreadRoutine(CancellationTokenSource cts)
+        {
+            bool connectionErr = false;
+            var token = cts.Token;
+            while (!token.IsCancellationRequested)
+            {
+                try
+                {
+                    // After a failure the loop waits 5 s here and 5 s at the end of the iteration,
+                    // so a retry comes about 10 s after an error.
+                    if (connectionErr)
+                    {
+                        await Task.Delay(5000, token);
+                        connectionErr = false;
+                    }
+
+                    if (State != RegistratorState.Connected)
+                    { // попытка установить соединение
+                        if (await Connect(token))
+                        { // Если установили соединение - переводим в нормальное состояние
+                            // Cameras must get their state before State becomes Connected, so
+                            // events arriving after subscription find initialised CameraInfo.
+                            await InitAllCams(token);
+                            State = RegistratorState.Connected;
+                            _eventProcessor.InitEvents(this.HostName, this.RestPort.ToString(), Login, Password);
+                            // Every reconnect adds this handler again; the -= on each disconnect
+                            // path keeps only one subscription live.
+                            _eventProcessor.OnEventMsg += OnEventMsg;
+                            _IEvents.OnEvent(Sdn, (int)TypeEvent.Connected, TimeZoneCodes.NowInTimeZone(TimeZoneCode));
+                        }
+                        else if (State != RegistratorState.Disconnected)
+                        { // Если нет соединения - переводим в состояние ошибки
+                            State = RegistratorState.Disconnected;
+                            _IEvents.OnEvent(Sdn, (int)TypeEvent.Disconnected, TimeZoneCodes.NowInTimeZone(TimeZoneCode));
+                            Disconnect(false);
+                            SetCamsStateToVideoloss();
+                            _eventProcessor.OnEventMsg -= OnEventMsg;
+                            _eventProcessor.DoneEvents(true);
+                        }
+                    }
+                    else if (State == RegistratorState.Connected)
+                    { // Если состояние рабочее - проверяем связь
+                        await CheckConnection(token);
+                    }
+
+                    await Task.Delay(5000, token);
+                }
+                catch (OperationCanceledException)
+                {
+                    break; // Завершаем поток
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogWarning("Brirarel, registrator", $"Reg connectionError: {ex.Message}, source: {ex.Source}, Inner: {ex.InnerException}");
+                    // Same single-event rule as above, but the event stream is torn down on every
+                    // error, not just the first.
+                    if (State != RegistratorState.Disconnected)
+                    { // Если возникла ошибка - переводим в состояние ошибки
+                        State = RegistratorState.Disconnected;
+                        _IEvents.OnEvent(Sdn, (int)TypeEvent.Disconnected, TimeZoneCodes.NowInTimeZone(TimeZoneCode));
+                        SetCamsStateToVideoloss();
+                    }
+                    Disconnect(false);
+                    connectionErr = true;
+                    _eventProcessor.OnEventMsg -= OnEventMsg;
+                    _eventProcessor.DoneEvents(true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Makes up to four attempts (count 3, 2, 1, 0) 500 ms apart; any non-null server time
+        /// counts as connected.
+        /// </summary>
+        async Task<bool> Connect(CancellationToken token)
+        {
+            int count = 3;
+            do
+            {
+                try
+                {
+                    var temp = (await _restApi.GetDateTime(HostName, RestPort, token));
+                    // A null reply returns false at once without retrying; only exceptions lead to
+                    // another attempt.
+                    return temp != null;
+                }
+                catch (OperationCanceledException)
+                {
+                    // Cancellation ends the attempts and returns false; the loop then throws on
+                    // its next Task.Delay and exits.
+                    break; // Завершаем поток
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogWarning("Brirarel, Connect", ex.Message);
+                }
+
+                await Task.Delay(500, token);
+            }
+            while (count-- > 0);
+            return false;
+        }
+
+        /// <summary>
+        /// With fireEvent false only the event stream stops; State and camera states are left for
+        /// the caller to set.
+        /// </summary>
+        public void Disconnect(bool fireEvent)
+        {
+            StopEvents();
+            if (fireEvent && State != RegistratorState.IsNotActive)
+            {
+                State = RegistratorState.IsNotActive;
+                _IEvents.OnEvent(Sdn, (int)TypeEvent.RegistratorState, TimeZoneCodes.NowInTimeZone(TimeZoneCode), (int)State);
+                SetCamsStateToVideoloss();
+            }
+        }
+
+        // Проверка Connect
+        private async Task CheckConnection(CancellationToken token)
+        {
+            // Up to four probes 3 s apart, so a dead link is declared after roughly 9 s plus
+            // request time.
+            int count = 3;
+            do
+            {
+                try
+                {
+                    var temp = await _restApi.GetDateTime(HostName, RestPort, token);
+                    if (temp != null || token.IsCancellationRequested)
+                        return;
+                }
+                catch (OperationCanceledException)
+                {
+                    break; // Завершаем поток
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogWarning("Brirarel, CheckConnection", ex.Message);
+                }
+
+                await Task.Delay(3000, token);
+            }
+            while (count-- > 0);
+            Disconnect(false);
+            // Disabled is neither Connected nor Disconnected, so the next iteration tries to
+            // connect and, on failure, raises Disconnected once.
+            State = RegistratorState.Disabled;
+        }
+        #endregion
+
+        #region Инициализация объектов реестратора
+        private async Task InitAllCams(CancellationToken token)
+        {
+            await LoadServerInfo(token);
+            InitCamerasState();
+        }
+
+        private async Task LoadServerInfo(CancellationToken token)
+        {
+            var config = await RestApiProxy.GetXmlConfig(HostName, RestPort,Login, Password);
+            // Called without await, unlike the config call above; the null check below tests
+            // whatever it returns.
+            var channelsstate = RestApiProxy.GetXmlChannelsConfig(HostName, RestPort,Login, Password);
+
+            if (config != null && channelsstate != null)
+            {
+                lock (_availableCamsInfo)
+                {
+                    _availableCamsInfo.Clear();
+
+                    var currRegistrator = config.Servers.FirstOrDefault();
+                    if (currRegistrator!= null)
+                    {
+                        // Only channels attached to the first listed server are taken; channels of
+                        // other servers are ignored.
+                        var cams = config.Channels.Where(x => x.AttachedToServer == currRegistrator.Id);
+                        // Input numbers follow config order and go up even for skipped or failed
+                        // channels; if the third channel has no state, the fourth still gets 4.
+                        int camInput = 1;
+                        foreach (var cam in cams)
+                        {
+                            try
+                            {
+                                var currCam = channelsstate.ChannelState.FirstOrDefault(x => x.Id == cam.Id);
+                                if (currCam == null)
+                                    continue;
+
+                                var currStream = currCam.StreamsStates.FirstOrDefault(x => (x.Type == "MainVideo"));
+
+                                // Add throws on a duplicate channel Id; the catch logs it, and the
+                                // first entry is kept.
+                                _availableCamsInfo.Add(cam.Id, new CamInfo_brirarel(cam.Name, cam.Id, camInput, currRegistrator.Id)
+                                {
+                                    State = (currStream?.State == "Active") ? CameraState.Active : CameraState.VideoLoss,
+                                    Enabled = !cam.IsDisabled,
+                                    IsPtz = cam.IsPtzOn
+                                });
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.LogWarning("LoadServerInfo error", ex.Message + ex.StackTrace );
+                            }
+                            camInput++;
+                        }
+                    }            
+                }
+            }
+            else
+                Logger.LogError("LoadServerInfo", "Не могу получить конфиг сервера или конфиг каналов.");
+        }
+
+        /// <summary>
+        /// Order of rules: disabled gives IsNotActive, otherwise the server state; then, with
+        /// alarms enabled, any state except VideoLoss and Timeout becomes Armed, including
+        /// IsNotActive.
+        /// </summary>
+        private void InitCamerasState()
+        {
+            try
+            {
+                if (_usedCams == null)
+                {
+                    throw new Exception("Не задан список используемых камер");
+                }
+
+                foreach (var cam in _usedCams.Values)
+                {
+                    var temp = GetAvailableCam(Guid.Parse(cam.GUIDC));
+                    if (temp != null)
+                    {
+                        // The shared CamInfo object is assigned, so the state changes below also
+                        // change the entry in _availableCamsInfo.
+                        cam.CameraInfo = temp;
+                        if (!temp.Enabled)
+                        {
+                            cam.CameraInfo.State = CameraState.IsNotActive;
+                        }
+                        else
+                        {
+                            cam.CameraInfo.State = temp.State;
+                        }
+
+                        if (cam.CameraInfo.State != CameraState.VideoLoss
+                            && cam.CameraInfo.State != CameraState.Timeout
+                            && cam.AlarmEnabled)
+                        {
+                            cam.CameraInfo.State = CameraState.Armed;
+                        }
+                        cam.SetState(cam.CameraInfo.State, TimeZoneCodes.NowInTimeZone(TimeZoneCode), cam.CameraInfo.State == CameraState.Timeout);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Utils.ErrorEvent("Reg CheckRoune InitCameraState: " + ex.Message + ", source: " + ex.Source);
+            }
+
+        }
+
+        /// <summary>
+        /// Получение камеры из списка доступных
+        /// </summary>
+        /// <param name="input"></param>
+        /// <returns></returns>
+        public CamInfo_brirarel? GetAvailableCam(Guid input)
+        {
+            CamInfo_brirarel? result = null;
+
+            lock (_availableCamsInfo)
+            {
+                // TryGetValue leaves result null when the GUID is unknown.
+                _availableCamsInfo?.TryGetValue(input, out result);
+            }
+            return result;
+        }
+        /// <summary>
+        /// Reads _usedCams without a lock; it is only filled in Initialize.
+        /// </summary>
+        public Camera? GetUsedCam(Guid input)
+        {
+            Camera? result = null;
+            _usedCams?.TryGetValue(input, out result);
+
+            return result;
+        }
+        #endregion
+
+        #region Пришедшие события
+        private void OnEventMsg(object sender, ClassEvent evnt)
+        {
+            try
+            {
+                var cam = GetUsedCam(evnt.ChannelId);
+                if (cam == null)
+                    return;
+
+                DateTime time = evnt.Timestamp;
+                // With no known offset the arrival time replaces the server timestamp; otherwise
+                // the offset is added to the timestamp, which is taken to be UTC.
+                if (TimeZoneCodes.GetTimeZoneUtcOffset(TimeZoneCode) == null)
+                    time = TimeZoneCodes.NowInTimeZone(TimeZoneCode);
+                else
+                {
+                    TimeSpan offset = TimeZoneCodes.GetTimeZoneUtcOffset(TimeZoneCode) ?? TimeSpan.Zero;
+                    time = time.Add(offset);
+                }
+
+                // Event type GUIDs are compared as lowercase strings, so the case labels must stay
+                // lowercase.
+                string id = evnt.EventId.ToString().ToLower();
+                switch (id)
+                {
+                    case "00000000-0000-0000-0000-000000000033": // Потеря связи с камерой
+                        // Timeout is raised once until the camera's arrive flag is reset, so
+                        // repeated link-loss events do not re-alarm.
+                        if (cam.AlarmEnabled && !cam.GetEventArriveFlag())
+                        {
+                            cam.SetState(CameraState.Timeout, time, false);
+                            cam.SetEventArriveFlag();
+                        }
+                        break;
+                    case "eb0bb455-b85f-4ac4-851f-f30a11797579": // Детектор ложной тревоги
+                        if (cam.AlarmEnabled)
+                        {
+                            cam.SetState(CameraState.FalseAlarm, time, false);
+                        }
+                        break;
+
+                    case "e4b1f78d-35d6-4092-9fd8-72e66de82e01": // Вторжение в зону детекции ВКЛ
+                        if (cam.AlarmEnabled)
+                        {
+                            cam.SetState(CameraState.PenetrationOn, time, false);
+                        }
+                        break;
+                    // Connected, PenetrationOff and VideoLoss are set even when alarms are
+                    // disabled; the other detector states are not.
+                    case "8ee14b08-fc12-4b0f-a11b-3c859d4f4848": // Подключение канала к серверу
+                        cam.SetState(CameraState.Connected, time, true);
+                        break;
+
+                    case "e37ac864-824f-4848-bc25-7dc87fb145c7": // Вторжение в зону детекции ОТК
+                        cam.SetState(CameraState.PenetrationOff, time, false);
+                        break;
+                    case "ec94ad4b-6df0-4cd7-b2f7-9b4eff7e6413": // Сбой подключения канала
+                        cam.SetState(CameraState.VideoLoss, time, false);
+                        break;
+                    case "b19168ea-f3bb-473d-96b8-e82d278b3e7e": // Детектор тепловизионного перемещения ВКЛ
+                        if (cam.AlarmEnabled)
+                        {
+                            cam.SetState(CameraState.InfraredTempDistMoveOn, time, false);
+                        }
+                        break;
+
+                    case "8b5110f3-57d9-48f5-b3a2-ec698c9cff8d": // Детектор тепловизионного перемещения ОТК    
+                        if (cam.AlarmEnabled)
+                        {
+                            cam.SetState(CameraState.InfraredTempDistMoveOff, time, false);
+                        }
+                        break;
+                    case "d99a411f-d0a6-42c4-b320-3c2dd0aa0821": // Начало детектирования НВТС
+                        cam.SendBastionAnalyticMsg(AnalyticEventType_brirarel.NvtsDetectionOn, time);
+                        break;
+                    case "463fb0af-4273-40a1-bd42-90ce564d847a": // Окончание детектирования НВТС
+                        cam.SendBastionAnalyticMsg(AnalyticEventType_brirarel.NvtsDetectionOff, time);
+                        break;
+                    // A thermal anomaly start is reported as an SVTS detection start; there is no
+                    // matching end case.
+                    case "d117a331-7aca-4202-ac47-02d33402f7b6": // Начало детектирования тепловой аномалии
+                    case "e019878b-b965-4e21-950b-45ed99f7369e": // Начало детектирования СВТС
+                        cam.SendBastionAnalyticMsg(AnalyticEventType_brirarel.SvtsDetectionOn, time);
+                        break;
+                    case "c9d6d086-c965-4cf8-aef6-85b3894e3a4a": // Распознавание автомобильного номера
+                        cam.SendBastionNumberMsg(time, evnt.Numberplate);
+                        break;
+                    case "b0536c2f-2f09-4969-bf1a-9fb847b87d21": // Начало детектирования СВТС-У
+                        cam.SendBastionAnalyticMsg(AnalyticEventType_brirarel.SvtsUDetectionOn, time);
+                        break;
+                    case "657129ca-ca95-4c20-8869-40e8fc910f50": // Окончание детектирования СВТС-У
+                        cam.SendBastionAnalyticMsg(AnalyticEventType_brirarel.SvtsUDetectionOff, time);
+                        break;
+                    case "1ea1d5e9-5d33-4bfc-8c29-c934b0dbcefb": // Окончание детектирования СВТС
+                        cam.SendBastionAnalyticMsg(AnalyticEventType_brirarel.SvtsDetectionOff, time);
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                // Handler errors are logged at info level with the channel and event ids and are
+                // never rethrown to the event source.
+                Logger.LogInfo("", $"{ex.Message}{ex.StackTrace}{ex.InnerException}" +
+                                              $"\r\nChannel={evnt.ChannelId}\r\nEvent={evnt.EventId}");
+            }
+        }
+        #endregion
+
+        #region Остановка поток получения событий
+        /// <summary>
+        /// The field is cleared before Cancel, so a second call finds null and does nothing.
+        /// </summary>
+        private void StopEvents()
+        {
+            if (_eventsCts != null)
+            {
+                CancellationTokenSource? cts = _eventsCts;
+                _eventsCts = null;
+                cts?.Cancel();
+                cts.Dispose();
+            }
+        }
+        #endregion
+        #region Перевод используемых камер в состояние потери зязи
+        /// <summary>
+        /// Walks CameraList rather than _usedCams, touching every active camera even if it was
+        /// skipped during Initialize.
+        /// </summary>
+        private void SetCamsStateToVideoloss()
+        {
+            if (CameraList != null)
+            {
+                foreach (var cam in CameraList)
+                {
+                    if (cam.IsActive)
+                    {
+                        cam.SetState(CameraState.VideoLoss, TimeZoneCodes.NowInTimeZone(TimeZoneCode), false);
+                    }
+                }
+            }
+        }
+        #endregion
+
+        #region REST команды PTZ
+
+        public Task<bool> ExecutePtzCommand(Brirarel.PtzCommand cmd, Guid cameraInput, int speed)
+        {
+            // Uses the connection loop's token, so commands are cancelled when communication
+            // stops; calling before start or after stop throws on the null source.
+            return _restApi.SendPtzCommand(HostName, RestPort, cameraInput, RestApiProxy.ParsePtzCmd(cmd, speed), _connectCts.Token);
+        }
+
+        public Task<bool> ExecutePtzPreset(int preset, Guid cameraInput, int speed)
+        {
+            return _restApi.SendPtzPreset(HostName, RestPort, cameraInput, preset, _connectCts.Token);
+        }
+        #endregion
+
+        #region REST команды
+        public Task<bool> StartRecord(Guid camInput)
+        {
+            return _restApi.SendStartStopRecord(HostName, RestPort, camInput, true, _connectCts.Token);
+        }
+        public Task<bool> StopRecord(Guid camInput)
+        {
+            return _restApi.SendStartStopRecord(HostName, RestPort, camInput, false, _connectCts.Token);
+        }
+
+        public Task<bool> StartRecordFragment(Guid camInput)
+        {
+            return _restApi.SendStartRecordFragment(HostName, RestPort, camInput, true, _connectCts.Token);
+        }
+
+        public Task<bool> RunMacros(Guid camInput, int macrosIndex)
+        {
+           return _restApi.SendRunMacros(HostName, RestPort, macrosIndex, camInput, _connectCts.Token);
+        }
+
+        public Task<ArchiveRecordInfo?> GetArchiveIntervals(Guid camInput, DateTime start, DateTime end)
+        {
+            return _restApi.GetArchiveIntervals(HostName, RestPort, camInput, start, end, _connectCts.Token);
+        }
+
+        #endregion
+    }
+}
