@@ -60,7 +60,7 @@ namespace Brirarel.BastionPart
             }
             // Archive playback is allowed for cameras that are inactive or in a fault state. Live
             // video and pan-tilt-zoom are refused when the aggregated state code is 2 or 5.
-            if (actionCode != (int)CameraCommands.CameraArchive)
+            if (actionCode != (int)CameraCommands.ShowArchive)
             {
                 IDevice device = _driversService.GetDevice(sdn);
                 if(!device.IsActive || device.State.AggregatedState.Code == 2 || device.State.AggregatedState.Code == 5)
@@ -71,7 +71,7 @@ namespace Brirarel.BastionPart
             }
             switch ((CameraCommands)actionCode)
             {
-                case CameraCommands.CameraShowLive:
+                case CameraCommands.ShowLiveVideo:
                     LiveVideoParameters video = new LiveVideoParameters(GetLiveVideoUrl(registrator, Guid.Parse(camera.GUIDC)))
                     {
                         Muted = true,
@@ -84,13 +84,13 @@ namespace Brirarel.BastionPart
                         camera.Name,
                         video);
                     break;
-                case CameraCommands.CameraArchive:
+                case CameraCommands.ShowArchive:
                     // Opens the archive ten minutes before the recorder's current time. Because
                     // calendar is false, playback jumps to the end of the last segment returned.
                     var liveTime = TimeZoneCodes.NowInTimeZone(registrator.TimeZoneCode).AddMinutes(-10);
                     InnerShowArchive(registrator, camera, liveTime, 1, false);
                     break;
-                case CameraCommands.CameraControl:
+                case CameraCommands.ShowPtz:
                     if (camera.IsPtz)
                     {
                         PtzSettings settings = new PtzSettings
@@ -169,7 +169,7 @@ namespace Brirarel.BastionPart
                 _executeCommandAction = executeCommandAction;
             }
 
-            public void PtzExecuteCommand(PtzCommand command, int speed)
+            public void PtzExecuteCommand(int command, int speed)
             {
                 _executeCommandAction.Invoke(
                     _camera,

@@ -20,6 +20,12 @@ namespace Brirarel
 		Intrusion = 0x71,
 		Smoke = 0x72,
 		Loitering = 0x73,
-		CounterObject = 0x74
+		CounterObject = 0x74,
+		NvtsDetectionOn,
+		NvtsDetectionOff,
+		SvtsDetectionOn,
+		SvtsDetectionOff,
+		SvtsUDetectionOn,
+		SvtsUDetectionOff
 	}
 }

@@ -29,5 +29,13 @@ namespace Brirarel
 		AlarmInput = 83, //Активность во входе оповещения 
 
 		UserAlarm = 84, //Ручной запуск оповещения (ActionExecuter)
+
+		IsNotActive,
+		Timeout,
+		FalseAlarm,
+		PenetrationOn,
+		PenetrationOff,
+		InfraredTempDistMoveOn,
+		InfraredTempDistMoveOff,
 	}
 }

@@ -13,6 +13,7 @@ namespace Brirarel
         ConnectionErrorLogin,
         Connected,
         ConnectionLose,
-        Disconnected
+        Disconnected,
+        IsNotActive
     }
 }

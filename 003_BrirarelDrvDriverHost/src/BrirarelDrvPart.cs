@@ -404,17 +404,17 @@ namespace BrirarelDrv.DriverHost
         /// Метод для получения информации о параметрах регистратора
         /// </summary>
         /// <returns>
-        /// 0 - операция выполнена успешно;
-        /// 1 - ошибка REST - неверный запрос;
+        /// код ConnectionErrors:
+        /// 1 - неизвестная ошибка;
         /// 2 - ошибка REST - неверный логин или пароль;
-        /// 3 - ошибка REST - недостаточно прав;
-        /// 4 - ошибка в reply;
-        /// 5 - ошибка REST - неверный адрес или порт </returns>
+        /// 3 - ошибка REST - неверный адрес или порт;
+        /// 4 - операция выполнена успешно;
+        /// 5 - загрузка </returns>
         public async Task<Tuple<string, int>> GetRegistratorInfo(SpecificParams info, CancellationToken token)
         {
             if (_drvProt == null)
             {
-                // A missing protocol is reported as code 5, the same as a bad address or port.
+                // A missing protocol is reported as code 5 (ConnectionErrors.Loading).
                 return new Tuple<string, int>("", 5);
             }
 
@@ -510,9 +510,9 @@ namespace BrirarelDrv.DriverHost
 
                     if (camera != null)
                     {
-                        if (command == PtzCommand.SetPreset)
+                        if (command == PtzCommand.Preset)
                         {
-                            // SetPreset moves the camera to preset number data. The last argument,
+                            // Preset moves the camera to preset number data. The last argument,
                             // 60, is the same value ControlDevice passes.
                             await registrator.ExecutePtzPreset(data, Guid.Parse(camera.GUIDC), 60);
                         }

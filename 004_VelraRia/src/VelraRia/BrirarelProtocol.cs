@@ -50,29 +50,29 @@ namespace VelraRia
         }
 
         /// <summary>
-        /// Returns the XML config and a CD2BD_Errors code; on a connection error the text is empty
-        /// and the code is the ConnectionErrors value cast to int.
+        /// Returns the XML config and a ConnectionErrors code (Connected on success); on a connection
+        /// error the text is empty and the code is the ConnectionErrors value cast to int.
         /// </summary>
         public async Task<Tuple<string, int>> GetRegistratorConfig(string HostName, int RestPort, string Login, string Password)
         {
             try
             {
                 var result = await GetRegistratorInfo(HostName, RestPort, Login, Password);
-                // A null result falls into the catch and is reported as ErrorCreateConfig.
+                // A null result falls into the catch and is reported as UnknownError.
                 if (result == null) throw new Exception();
-                if (result.Item1 != null) return new Tuple<string, int>(MakeConfig(result.Item1), (int)CD2BD_Errors.NoError);
+                if (result.Item1 != null) return new Tuple<string, int>(MakeConfig(result.Item1), (int)ConnectionErrors.Connected);
                 else return new Tuple<string, int>("", (int)result.Item2);
 
             }
             catch
             {
-                return new Tuple<string, int>("", (int)CD2BD_Errors.ErrorCreateConfig);
+                return new Tuple<string, int>("", (int)ConnectionErrors.UnknownError);
             }
         }
 
         /// <summary>
         /// Reads the first server from the XML config and lists only channels attached to it; with
-        /// no server the list is empty and NoError is returned.
+        /// no server the list is empty and Connected is returned.
         /// </summary>
         public async Task<Tuple<List<CamInfo_brirarel>, ConnectionErrors>> GetRegistratorInfo(string hostName, int restPort, string login, string password)
         {
@@ -96,7 +96,7 @@ namespace VelraRia
                             {
                                 IsPtz = channel.IsPtzOn,
                                 Enabled = !channel.IsDisabled,
-                                State = CameraState.Connected,
+                                State = CameraState.VideoRestore,
                             });
 
                             i++;
@@ -109,22 +109,22 @@ namespace VelraRia
                     // every call.
                     _restApi.Dispose();
                     ErrorEvent("getRegistratorInfo: ошибка авторизации");
-                    return new Tuple<List<CamInfo_brirarel>, ConnectionErrors>(null, ConnectionErrors.NotAuthorized);
+                    return new Tuple<List<CamInfo_brirarel>, ConnectionErrors>(null, ConnectionErrors.AuthorizationError);
                 }
                 catch (Exception ex)
                 {
                     _restApi.Dispose();
                     ErrorEvent("GetRegistratorInfo: " + ex.Message + ", source: " + ex.Source);
-                    return new Tuple<List<CamInfo_brirarel>, ConnectionErrors>(null, ConnectionErrors.Other);
+                    return new Tuple<List<CamInfo_brirarel>, ConnectionErrors>(null, ConnectionErrors.UnknownError);
                 }
 
                 _restApi.Dispose();
-                return new Tuple<List<CamInfo_brirarel>, ConnectionErrors>(cameras, ConnectionErrors.NoError);
+                return new Tuple<List<CamInfo_brirarel>, ConnectionErrors>(cameras, ConnectionErrors.Connected);
             }
             catch (OperationCanceledException)
             {
                 _restApi.Dispose();
-                return new Tuple<List<CamInfo_brirarel>, ConnectionErrors>(null, ConnectionErrors.Timeout);
+                return new Tuple<List<CamInfo_brirarel>, ConnectionErrors>(null, ConnectionErrors.ConnectionError);
             }
         }
 
@@ -150,7 +150,7 @@ namespace VelraRia
                 foreach (var el in info)
                 {
                     var cam_parme = new XElement("Params");
-                    var cam_el = new XElement("Node", new XAttribute("DevType", (int)DeviceType.CAM), new XAttribute("Address", el.Input), new XAttribute("Name", el.Name));
+                    var cam_el = new XElement("Node", new XAttribute("DevType", (int)DeviceType.Camera), new XAttribute("Address", el.Input), new XAttribute("Name", el.Name));
 
                     // Disconnected and IsActive are always opposite values, both taken from
                     // Enabled.

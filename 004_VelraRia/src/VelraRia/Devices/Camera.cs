@@ -1,8 +1,9 @@
+using Brirarel;
 using Brirarel.Common;
 using Brirarel.Devices;
-using TelnoLio.Taurus.Roles.NetCenter.Drivers;
+using ESprom.Taurus.Roles.NetCenter.Drivers;
 using VelraRia.Devices;
-using TelnoLio.Taurus.Roles.NetCenter;
+using ESprom.Taurus.Roles.NetCenter;
 
 namespace VelraRia.Devices
 {
@@ -38,5 +39,74 @@ namespace VelraRia.Devices
         }
 
         CameraState _state;
+
+        /// <summary>
+        /// Флаг пришедшего события потери связи: сбрасывается при SetState с resetArrive.
+        /// </summary>
+        bool _eventArrived;
+
+        /// <summary>
+        /// Описание канала на сервере; задаётся при подключении регистратора.
+        /// </summary>
+        public CamInfo_brirarel? CameraInfo { get; set; }
+
+        /// <summary>
+        /// Камера поставлена на охрану (тревожные события обрабатываются).
+        /// </summary>
+        public bool AlarmEnabled { get; set; }
+
+        /// <summary>
+        /// Связь с камерой потеряна: при восстановлении клиенту передаётся 91.
+        /// </summary>
+        public bool NeedReconnect { get; set; }
+
+        /// <summary>
+        /// Последнее установленное состояние.
+        /// </summary>
+        public CameraState State => _state;
+
+        public void SetState(CameraState state, DateTime time, bool resetArrive)
+        {
+            _state = state;
+            if (resetArrive)
+            {
+                _eventArrived = false;
+            }
+            _events?.OnEvent(Sdn, (int)state, time, (int)state);
+        }
+
+        public bool GetEventArriveFlag() => _eventArrived;
+
+        public void SetEventArriveFlag() => _eventArrived = true;
+
+        public void SendBastionAnalyticMsg(AnalyticEventType_brirarel type, DateTime time)
+        {
+            if (AnalyticEnabled)
+            {
+                _events?.OnDetectionEvent(Sdn, (int)type, time);
+            }
+        }
+
+        public void SendBastionNumberMsg(DateTime time, string plate)
+        {
+            if (NumberEventEnable)
+            {
+                _events?.OnDetectionEvent(Sdn, (int)CarRecognizeEvent.UnknownDirect, time, plate);
+            }
+        }
+
+        public Task<bool> RecordFragment() => Device.StartRecordFragment(Guid.Parse(GUIDC));
+
+        public void CameraArmed()
+        {
+            AlarmEnabled = true;
+            _events?.OnEvent(Sdn, (int)CameraArm.Armed, TimeZoneCodes.NowInTimeZone(TimeZoneCode), (int)CameraState.Armed);
+        }
+
+        public void CameraDisArmed()
+        {
+            AlarmEnabled = false;
+            _events?.OnEvent(Sdn, (int)CameraArm.DisArmed, TimeZoneCodes.NowInTimeZone(TimeZoneCode), (int)CameraState.Normal);
+        }
     }
 }

@@ -2,11 +2,12 @@ using Brirarel.Client;
 using Brirarel.Common;
 using Brirarel.Devices;
 using VelraRia.SDK;
-using TelnoLio.Taurus.Roles.NetCenter.Drivers;
-using TelnoLio.Taurus.Roles.NetCenter;
+using ESprom.Taurus.Roles.NetCenter.Drivers;
+using ESprom.Taurus.Roles.NetCenter;
 using VelraRia.Devices;
 using Brirarel;
-using TelnoLio.Taurus.Logging;
+using ESprom.Taurus.Logging;
+using Nito.AsyncEx;
 
 namespace VelraRia.Devices
 {
@@ -196,12 +197,12 @@ namespace VelraRia.Devices
                             // Every reconnect adds this handler again; the -= on each disconnect
                             // path keeps only one subscription live.
                             _eventProcessor.OnEventMsg += OnEventMsg;
-                            _IEvents.OnEvent(Sdn, (int)TypeEvent.Connected, TimeZoneCodes.NowInTimeZone(TimeZoneCode));
+                            _IEvents.OnEvent(Sdn, (int)RegistratorEvents.Connected, TimeZoneCodes.NowInTimeZone(TimeZoneCode));
                         }
                         else if (State != RegistratorState.Disconnected)
                         { // Если нет соединения - переводим в состояние ошибки
                             State = RegistratorState.Disconnected;
-                            _IEvents.OnEvent(Sdn, (int)TypeEvent.Disconnected, TimeZoneCodes.NowInTimeZone(TimeZoneCode));
+                            _IEvents.OnEvent(Sdn, (int)RegistratorEvents.ConnectionLose, TimeZoneCodes.NowInTimeZone(TimeZoneCode));
                             Disconnect(false);
                             SetCamsStateToVideoloss();
                             _eventProcessor.OnEventMsg -= OnEventMsg;
@@ -227,7 +228,7 @@ namespace VelraRia.Devices
                     if (State != RegistratorState.Disconnected)
                     { // Если возникла ошибка - переводим в состояние ошибки
                         State = RegistratorState.Disconnected;
-                        _IEvents.OnEvent(Sdn, (int)TypeEvent.Disconnected, TimeZoneCodes.NowInTimeZone(TimeZoneCode));
+                        _IEvents.OnEvent(Sdn, (int)RegistratorEvents.ConnectionLose, TimeZoneCodes.NowInTimeZone(TimeZoneCode));
                         SetCamsStateToVideoloss();
                     }
                     Disconnect(false);
@@ -281,7 +282,7 @@ namespace VelraRia.Devices
             if (fireEvent && State != RegistratorState.IsNotActive)
             {
                 State = RegistratorState.IsNotActive;
-                _IEvents.OnEvent(Sdn, (int)TypeEvent.RegistratorState, TimeZoneCodes.NowInTimeZone(TimeZoneCode), (int)State);
+                _IEvents.OnEvent(Sdn, (int)RegistratorEvents.NotConnected, TimeZoneCodes.NowInTimeZone(TimeZoneCode), (int)State);
                 SetCamsStateToVideoloss();
             }
         }
@@ -313,9 +314,9 @@ namespace VelraRia.Devices
             }
             while (count-- > 0);
             Disconnect(false);
-            // Disabled is neither Connected nor Disconnected, so the next iteration tries to
+            // ConnectionLose is neither Connected nor Disconnected, so the next iteration tries to
             // connect and, on failure, raises Disconnected once.
-            State = RegistratorState.Disabled;
+            State = RegistratorState.ConnectionLose;
         }
         #endregion
 
@@ -362,7 +363,7 @@ namespace VelraRia.Devices
                                 // first entry is kept.
                                 _availableCamsInfo.Add(cam.Id, new CamInfo_brirarel(cam.Name, cam.Id, camInput, currRegistrator.Id)
                                 {
-                                    State = (currStream?.State == "Active") ? CameraState.Active : CameraState.VideoLoss,
+                                    State = (currStream?.State == "Active") ? CameraState.Normal : CameraState.VideoLoss,
                                     Enabled = !cam.IsDisabled,
                                     IsPtz = cam.IsPtzOn
                                 });
@@ -506,7 +507,7 @@ namespace VelraRia.Devices
                     // Connected, PenetrationOff and VideoLoss are set even when alarms are
                     // disabled; the other detector states are not.
                     case "8ee14b08-fc12-4b0f-a11b-3c859d4f4848": // Подключение канала к серверу
-                        cam.SetState(CameraState.Connected, time, true);
+                        cam.SetState(CameraState.VideoRestore, time, true);
                         break;
 
                     case "e37ac864-824f-4848-bc25-7dc87fb145c7": // Вторжение в зону детекции ОТК
