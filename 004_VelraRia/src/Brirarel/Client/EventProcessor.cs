@@ -74,6 +74,8 @@ namespace Brirarel.Client
 
             if (closingThread)
             {
+                // Без адреса поток чтения не переподключается сам после закрытия потока ответа.
+                request = null;
                 CloseThread(ref eventEvents, ref threadEvents, 3000);
             }
 

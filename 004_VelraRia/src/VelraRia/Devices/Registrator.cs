@@ -571,6 +571,7 @@ namespace VelraRia.Devices
         /// </summary>
         private void StopEvents()
         {
+            _eventProcessor.DoneEvents(true);
             if (_eventsCts != null)
             {
                 CancellationTokenSource? cts = _eventsCts;
