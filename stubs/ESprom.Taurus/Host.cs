@@ -279,6 +279,7 @@ namespace ESprom.Taurus.Host
         public ConcurrentQueue<string> Shown { get; } = new ConcurrentQueue<string>();
         public IArchiveCommandHandler LastArchiveHandler { get; private set; }
         public IPtzCommandHandler LastPtzHandler { get; private set; }
+        public DateTime LastArchiveTime { get; private set; }
 
         private void Show(string line)
         {
@@ -299,6 +300,7 @@ namespace ESprom.Taurus.Host
         public void ShowArchive(string key, string name, ArchiveParameters parameters, IArchiveCommandHandler handler)
         {
             LastArchiveHandler = handler;
+            LastArchiveTime = parameters.Time;
             Show($"video  archive [{key}] {name} at {parameters.Time:dd.MM.yyyy HH:mm:ss}: {parameters.Url}" +
                 (string.IsNullOrEmpty(parameters.Message) ? "" : $" message: {parameters.Message}"));
         }
