@@ -175,7 +175,7 @@ namespace Brirarel.Example
                         Video.LastArchiveHandler.GoToTime(ParseTime(rest));
                         return true;
                     case "rate" when words.Length == 2:
-                        Video.LastArchiveHandler.SetPlayingRate(double.Parse(words[1], CultureInfo.InvariantCulture), Video.LastArchiveTime);
+                        Video.LastArchiveHandler.SetPlayingRate(double.Parse(words[1], CultureInfo.InvariantCulture), Video.LastArchive.Time);
                         return true;
                     case "ptz" when words.Length == 3:
                         Video.LastPtzHandler.PtzExecuteCommand((int)Enum.Parse<PtzCommand>(words[1]), int.Parse(words[2]));

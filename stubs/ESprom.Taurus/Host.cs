@@ -165,7 +165,6 @@ namespace ESprom.Taurus.Host
                     var device = _devices.FirstOrDefault(x => x.ParentSdn == recorderSdn && x.DevType == devType && x.Address == address)
                         ?? AddDevice(new Device { Din = recorder.Din, ParentSdn = recorderSdn, DevType = devType, Address = address });
                     device.Name = (string)node.Attribute("Name");
-                    device.SpecificParams = new SpecificParams();
                     ReadParams(node, device.SpecificParams);
                     device.IsActive = !bool.TryParse(device.SpecificParams.ReadValue("IsActive", "true"), out var active) || active;
                 }
@@ -279,7 +278,7 @@ namespace ESprom.Taurus.Host
         public ConcurrentQueue<string> Shown { get; } = new ConcurrentQueue<string>();
         public IArchiveCommandHandler LastArchiveHandler { get; private set; }
         public IPtzCommandHandler LastPtzHandler { get; private set; }
-        public DateTime LastArchiveTime { get; private set; }
+        public ArchiveParameters LastArchive { get; private set; }
 
         private void Show(string line)
         {
@@ -300,7 +299,7 @@ namespace ESprom.Taurus.Host
         public void ShowArchive(string key, string name, ArchiveParameters parameters, IArchiveCommandHandler handler)
         {
             LastArchiveHandler = handler;
-            LastArchiveTime = parameters.Time;
+            LastArchive = parameters;
             Show($"video  archive [{key}] {name} at {parameters.Time:dd.MM.yyyy HH:mm:ss}: {parameters.Url}" +
                 (string.IsNullOrEmpty(parameters.Message) ? "" : $" message: {parameters.Message}"));
         }

@@ -56,6 +56,9 @@ namespace VelraRiaServer
 
         public int Port { get; }
 
+        /// <summary>The requests served, as printed.</summary>
+        public System.Collections.Concurrent.ConcurrentQueue<string> Requests { get; } = new();
+
         /// <summary>The server's clock (its local time).</summary>
         public DateTime Now => DateTime.Now + _clockOffset;
 
@@ -103,6 +106,7 @@ namespace VelraRiaServer
             var request = context.Request;
             var response = context.Response;
             Console.WriteLine($"{DateTime.Now:HH:mm:ss} {request.HttpMethod} {request.Url?.PathAndQuery}");
+            Requests.Enqueue(request.Url?.PathAndQuery ?? "");
             try
             {
                 var query = request.QueryString;
