@@ -101,10 +101,15 @@ public class DriverJobsTests
     {
         var rig = await Rig.StartAsync();
         await rig.Connected();
+        await Task.Delay(1000);
         await rig.Host.StopAsync();
         Assert.Equal(1, rig.Events(Rig.Recorder, (int)RegistratorEvents.NotConnected));
         Assert.Equal((int)CameraState.VideoLoss, rig.Host.Observers.GetStateCode(Rig.Cam1));
+        await Task.Delay(4000);
+        Assert.Single(rig.Server.Requests, x => x.StartsWith("/event"));
         await Rig.Until(() => rig.Server.SendEvent("1", Guid.Parse(Rig.VideoLoss)) == 0, "event stream closed");
         rig.Server.Dispose();
     }
+
+
 }
