@@ -34,11 +34,11 @@ public class ArchiveTests
     public async Task Job11_ArchiveAtEventTimeWithSeekRateAndMessages()
     {
         await using var rig = await Rig.StartAsync();
-        await rig.Run("seconds 7");
+        await rig.Run("seconds 30");
         var time = Seconds(DateTime.Now.AddMinutes(-20));
         await rig.Run($"archive 3 {Clock(time)}");
         await Rig.Until(() => rig.Host.Video.LastArchive != null, "archive");
-        Near(time.AddSeconds(-7), rig.Host.Video.LastArchive.Time);
+        Near(time.AddSeconds(-30), rig.Host.Video.LastArchive.Time);
         Assert.EndsWith("&sound=off&speed=1", rig.Host.Video.LastArchive.Url);
 
         await rig.Run($"seek {Clock(time.AddMinutes(5))}");
