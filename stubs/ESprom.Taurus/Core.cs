@@ -62,10 +62,7 @@ namespace ESprom.Taurus
     {
         public TaurusException(int code, string message) : base(message)
         {
-            Code = code;
         }
-
-        public int Code { get; }
 
         public string Comments { get; set; }
     }

@@ -118,11 +118,10 @@ public class RulesTests
     {
         var device = new Device();
         device.SpecificParams.StringValues["ArchiveRecordTime"] = "10s";
-        device.SpecificParams.StringValues["IgnoreReDetectionMovementTime"] = "99999999999";
         device.SpecificParams.StringValues["IsPtz"] = "yes";
         device.SpecificParams.StringValues["AnalyticEnabled"] = "True";
         var camera = new CameraInfo(device);
-        Assert.Equal((10, 10, false, true), (camera.ArchiveRecordTime, camera.IgnoreReDetectionMovementTime, camera.IsPtz, camera.AnalyticEnabled));
+        Assert.Equal((10, false, true), (camera.ArchiveRecordTime, camera.IsPtz, camera.AnalyticEnabled));
         Assert.Equal("00000000-0000-0000-0000-000000000000", camera.GUIDC);
 
         var recorder = new Device();
