@@ -94,6 +94,9 @@ public class DriverJobsTests
         var proxy = rig.Host.OperatorContainer.Resolve<IBrirarelNetRequestsProxy>();
         Assert.Equal(CameraState.Normal, await proxy.GetCameraState(1, Rig.Cam1, CancellationToken.None));
         Assert.Equal(CameraState.Unknown, await proxy.GetCameraState(1, Rig.Cam2, CancellationToken.None));
+        rig.Send("1", Rig.VideoLoss);
+        await Rig.Until(() => rig.Host.Observers.GetStateCode(Rig.Cam1) == (int)CameraState.VideoLoss, "lost");
+        Assert.Equal(CameraState.VideoLoss, await proxy.GetCameraState(1, Rig.Cam1, CancellationToken.None));
     }
 
     [Fact]

@@ -13,7 +13,7 @@ sealed class Rig : IAsyncDisposable
         ChannelConnected = "8ee14b08-fc12-4b0f-a11b-3c859d4f4848", VideoLoss = "ec94ad4b-6df0-4cd7-b2f7-9b4eff7e6413",
         NvtsOn = "d99a411f-d0a6-42c4-b320-3c2dd0aa0821", Plate = "c9d6d086-c965-4cf8-aef6-85b3894e3a4a";
 
-    public VelraRiaServer.VelraRiaServer Server { get; }
+    public VelraRiaServer.VelraRiaServer Server { get; private set; }
     public ExampleHost Host { get; private set; } = null!;
 
     /// <summary>Whether the recorder can connect; a stop waits for that, since a stop during connecting races the connection loop.</summary>
@@ -23,12 +23,21 @@ sealed class Rig : IAsyncDisposable
 
     public static async Task<Rig> StartAsync(string password = Password, bool archiveOnly = false, bool serverUp = true)
     {
-        var server = new VelraRiaServer.VelraRiaServer(VelraRiaServer.VelraRiaServer.FreePort(), Login, Password,
-            Path.Combine(AppContext.BaseDirectory, "configuration.xml"));
+        var server = NewServer(VelraRiaServer.VelraRiaServer.FreePort());
         if (serverUp) server.Start();
         var rig = new Rig(server) { _connects = serverUp && password == Password };
         rig.Host = await ExampleHost.StartAsync("127.0.0.1", server.Port, 554, Login, password, archiveOnly);
         return rig;
+    }
+
+    private static VelraRiaServer.VelraRiaServer NewServer(int port) =>
+        new(port, Login, Password, Path.Combine(AppContext.BaseDirectory, "configuration.xml"));
+
+    /// <summary>A new server stand-in on the stopped one's port, as when the server is started again.</summary>
+    public void RestartServer()
+    {
+        Server = NewServer(Server.Port);
+        Server.Start();
     }
 
     public Task<bool> Run(string line) => Host.ExecuteAsync(line);

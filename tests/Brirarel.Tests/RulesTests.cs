@@ -84,6 +84,22 @@ public class RulesTests
     }
 
     [Fact]
+    public async Task LinkLoss_ReconnectSubscribesToEventsOnce()
+    {
+        await using var rig = await Rig.StartAsync();
+        await rig.Connected();
+        rig.Server.Dispose();
+        // The link is checked 5 s after connecting, probed four times 3 s apart and given up at 17 s; the next connect comes at 22 s.
+        await Task.Delay(18000);
+        rig.RestartServer();
+        await rig.Connected(2);
+        rig.Send("1", Rig.VideoLoss);
+        rig.Send("1", Rig.ChannelConnected);
+        await Rig.Until(() => rig.Events(Rig.Cam1, (int)CameraState.VideoRestore) > 0, "events after reconnect");
+        Assert.Equal(1, rig.Events(Rig.Cam1, (int)CameraState.VideoLoss));
+    }
+
+    [Fact]
     public async Task CameraConnectedEvent_OncePerTransitionAndAcrossReload()
     {
         await using var rig = await Rig.StartAsync();

@@ -68,6 +68,7 @@ namespace VelraRia.Devices
         public void SetState(CameraState state, DateTime time, bool resetArrive)
         {
             _state = state;
+            if (CameraInfo != null) CameraInfo.State = state;
             if (resetArrive)
             {
                 _eventArrived = false;

@@ -314,6 +314,7 @@ namespace VelraRia.Devices
             }
             while (count-- > 0);
             Disconnect(false);
+            _eventProcessor.OnEventMsg -= OnEventMsg;
             // ConnectionLose is neither Connected nor Disconnected, so the next iteration tries to
             // connect and, on failure, raises Disconnected once.
             State = RegistratorState.ConnectionLose;
@@ -567,7 +568,8 @@ namespace VelraRia.Devices
 
         #region Остановка поток получения событий
         /// <summary>
-        /// The field is cleared before Cancel, so a second call finds null and does nothing.
+        /// Closes the event stream on every call; the field is cleared before Cancel, so a second
+        /// call finds null and cancels nothing.
         /// </summary>
         private void StopEvents()
         {
