@@ -28,7 +28,7 @@ namespace Brirarel.Example
     {
         public const int Din = 1;
         public const string Usage = "usage: control <sdn> <code> [param] | archive <sdn>[,<sdn>...] <time> | seek <time> | rate <r> | " +
-                                    "ptz <command> <speed> | state <sdn> | settime | seconds <n> | import | quit";
+                                    "ptz <command> <speed> | state <sdn> | settime | seconds <n> | import | param <sdn> <name> <value> | quit";
 
         private readonly CancellationTokenSource _cts = new CancellationTokenSource();
         private readonly IProgressObserver _progress = new DelegateProgressObserver(x => Console.WriteLine("progress " + x));
@@ -193,10 +193,21 @@ namespace Brirarel.Example
                     case "import" when words.Length == 1:
                         if (await ImportAsync())
                         {
-                            await Driver.WaitAsync();
-                            await Driver.ReloadConfigAsync(Info.GetDevices(Din), _cts.Token);
-                            await Driver.RestoreAsync(_cts.Token);
+                            await ReloadAsync();
                         }
+                        PrintDevices();
+                        return true;
+                    case "param" when words.Length >= 4:
+                        var device = Info.GetDevice(int.Parse(words[1])) ?? throw new ArgumentException($"no device sdn={words[1]}");
+                        var value = string.Join(" ", words.Skip(3));
+                        switch (words[2])
+                        {
+                            case "TimeZoneCode": device.TimeZoneCode = int.Parse(value); break;
+                            case "IsActive": device.IsActive = bool.Parse(value); break;
+                            case "Password": device.SpecificParams.StringValues["Password"] = TEncryptorDecryptor.Encrypt(value); break;
+                            default: device.SpecificParams.StringValues[words[2]] = value; break;
+                        }
+                        await ReloadAsync();
                         PrintDevices();
                         return true;
                     case "quit" when words.Length == 1:
@@ -215,6 +226,14 @@ namespace Brirarel.Example
             }
             Console.WriteLine(Usage);
             return true;
+        }
+
+        /// <summary>Applies changed devices as the platform does after an edit: wait, reload the configuration, restore.</summary>
+        private async Task ReloadAsync()
+        {
+            await Driver.WaitAsync();
+            await Driver.ReloadConfigAsync(Info.GetDevices(Din), _cts.Token);
+            await Driver.RestoreAsync(_cts.Token);
         }
 
         public async Task StopAsync()

@@ -37,11 +37,16 @@ public class DriverJobsTests
     public async Task Job03_ServerEventsReachObservers()
     {
         await using var rig = await Rig.StartAsync();
-        await rig.Reload(info =>
-        {
-            info.GetDevice(Rig.Cam1).SpecificParams.StringValues["AnalyticEnabled"] = "true";
-            info.GetDevice(Rig.Cam1).SpecificParams.StringValues["NumberEventEnable"] = "true";
-        });
+        await rig.Connected();
+        rig.Send("1", Rig.NvtsOn);
+        rig.Send("1", Rig.Plate, "A123BC77");
+        rig.Send("1", Rig.ChannelConnected);
+        await Rig.Until(() => rig.Events(Rig.Cam1, (int)CameraState.VideoRestore) == 1, "events before the parameters");
+        Assert.Equal(0, rig.Events(Rig.Cam1, (int)AnalyticEventType_brirarel.NvtsDetectionOn) + rig.Events(Rig.Cam1, (int)CarRecognizeEvent.UnknownDirect));
+        await rig.Run("param 3 AnalyticEnabled true");
+        await rig.Connected(2);
+        await rig.Run("param 3 NumberEventEnable true");
+        await rig.Connected(3);
         var lossBefore = rig.Events(Rig.Cam1, (int)CameraState.VideoLoss);
         var stopsBefore = rig.Shown("stop [2_3_live]");
         rig.Send("1", Rig.VideoLoss);

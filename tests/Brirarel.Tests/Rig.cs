@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using Brirarel.Example;
-using ESprom.Taurus.Host;
 
 namespace Brirarel.Tests;
 
@@ -66,18 +65,6 @@ sealed class Rig : IAsyncDisposable
     }
 
     public void Send(string channel, string eventId, string? plate = null) => Server.SendEvent(channel, Guid.Parse(eventId), plate);
-
-    /// <summary>Applies a device change as the platform does (wait, reload the configuration, restore) to a connected driver.</summary>
-    public async Task Reload(Action<HostDriverInfo> change)
-    {
-        var connections = Events(Recorder, 3);
-        await Connected(connections == 0 ? 1 : connections);
-        change(Host.Info);
-        await Host.Driver.WaitAsync();
-        await Host.Driver.ReloadConfigAsync(Host.Info.GetDevices(ExampleHost.Din), CancellationToken.None);
-        await Host.Driver.RestoreAsync(CancellationToken.None);
-        await Connected(Math.Max(connections, 1) + 1);
-    }
 
     public async ValueTask DisposeAsync()
     {

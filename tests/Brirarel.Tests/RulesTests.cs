@@ -111,7 +111,8 @@ public class RulesTests
         await Rig.Until(() => rig.Events(Rig.Cam1, (int)CameraState.VideoRestore) == 2, "events");
         Assert.Equal((1, 1), (rig.Shown("stop [2_3_live]"), rig.Shown("restart [2_3_live]")));
 
-        await rig.Reload(_ => { });
+        await rig.Run("param 3 IsActive true");
+        await rig.Connected(2);
         await Rig.Until(() => rig.Shown("restart [2_3_live]") == 2, "reconnected after reload");
         Assert.Equal(2, rig.Shown("stop [2_3_live]"));
     }
@@ -123,7 +124,9 @@ public class RulesTests
         Assert.Equal(new DateTime(2026, 12, 13, 10, 21, 0), new Intervals { end = "20261213T102100.000" }.Stop);
 
         await using var rig = await Rig.StartAsync();
-        await rig.Reload(info => info.GetDevice(Rig.Recorder).TimeZoneCode = 3);
+        await rig.Connected();
+        await rig.Run("param 2 TimeZoneCode 3");
+        await rig.Connected(2);
         rig.Send("1", Rig.VideoLoss);
         await Rig.Until(() => rig.Host.Observers.Events.Any(e => e.Sdn == Rig.Cam1 && e.MessageCode == 2 && e.Time > DateTime.UtcNow.AddHours(2)),
             "event at UTC+3");
