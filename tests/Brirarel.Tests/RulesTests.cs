@@ -25,6 +25,17 @@ public class RulesTests
             Assert.Equal("Ошибка подлючения к видеорегистратору", error.Message);
         }
 
+        // a recorder without channels gives an error code, not an error text as the configuration
+        var config = Path.Combine(Path.GetTempPath(), $"no-channels-{Guid.NewGuid()}.xml");
+        File.WriteAllText(config, "<Configuration><Servers><ServerInfo Id=\"a3f5c7e9-1b2d-4f60-8a9c-2e4d6f8a0b1c\" /></Servers><Channels /></Configuration>");
+        using (var empty = new VelraRiaServer.VelraRiaServer(VelraRiaServer.VelraRiaServer.FreePort(), Rig.Login, Rig.Password, config))
+        {
+            empty.Start();
+            var result = await new BrirarelProtocol(null!).GetRegistratorConfig("127.0.0.1", empty.Port, Rig.Login, Rig.Password);
+            Assert.Equal(("", (int)ConnectionErrors.UnknownError), (result.Item1, result.Item2));
+        }
+        File.Delete(config);
+
         await using var rig = await Rig.StartAsync(password: "wrong");
         var denied = await Assert.ThrowsAsync<TaurusException>(rig.Host.ImportAsync);
         Assert.Equal("Проверьте настройки подключения, неверный логин или пароль", denied.Message);
@@ -97,6 +108,14 @@ public class RulesTests
         rig.Send("1", Rig.ChannelConnected);
         await Rig.Until(() => rig.Events(Rig.Cam1, (int)CameraState.VideoRestore) > 0, "events after reconnect");
         Assert.Equal(1, rig.Events(Rig.Cam1, (int)CameraState.VideoLoss));
+
+        // a brief outage that the link check does not notice: the reader opens the event stream again
+        rig.Server.Dispose();
+        await Task.Delay(1000);
+        rig.RestartServer();
+        await Rig.Until(() => rig.Server.EventStreamCount > 0, "event stream reopened");
+        rig.Send("1", Rig.VideoLoss);
+        await Rig.Until(() => rig.Events(Rig.Cam1, (int)CameraState.VideoLoss) == 2, "event after the outage");
     }
 
     [Fact]

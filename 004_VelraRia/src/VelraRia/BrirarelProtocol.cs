@@ -58,8 +58,9 @@ namespace VelraRia
             try
             {
                 var result = await GetRegistratorInfo(HostName, RestPort, Login, Password);
-                // A null result falls into the catch and is reported as UnknownError.
-                if (result == null) throw new Exception();
+                // A null result, or no camera (no server or no channels: MakeConfig has no recorder
+                // to describe), falls into the catch and is reported as UnknownError.
+                if (result == null || result.Item1?.Count == 0) throw new Exception();
                 if (result.Item1 != null) return new Tuple<string, int>(MakeConfig(result.Item1), (int)ConnectionErrors.Connected);
                 else return new Tuple<string, int>("", (int)result.Item2);
 
@@ -111,7 +112,7 @@ namespace VelraRia
                     ErrorEvent("getRegistratorInfo: ошибка авторизации");
                     return new Tuple<List<CamInfo_brirarel>, ConnectionErrors>(null, ConnectionErrors.AuthorizationError);
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is OperationCanceledException))
                 {
                     _restApi.Dispose();
                     ErrorEvent("GetRegistratorInfo: " + ex.Message + ", source: " + ex.Source);

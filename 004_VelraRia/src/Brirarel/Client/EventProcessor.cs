@@ -21,6 +21,8 @@ namespace Brirarel.Client
 
 
         private string request;
+        // Поток чтения (переподключение) и остановка меняют поля запроса и ответа по очереди.
+        private readonly object sync = new object();
 
 
         public event EventHandler<ClassEvent> OnEventMsg;
@@ -37,66 +39,80 @@ namespace Brirarel.Client
 
         private void InitEvents()
         {
-            if (String.IsNullOrEmpty(request))
+            lock (sync)
             {
-                return;
-            }
+                if (String.IsNullOrEmpty(request))
+                {
+                    return;
+                }
 
-            if (eventRequest == null)
-            {
-                eventRequest = WebRequest.Create(request);
-                eventRequest.Timeout = 30 * 1000;
-            }
+                if (eventRequest == null)
+                {
+                    eventRequest = WebRequest.Create(request);
+                    eventRequest.Timeout = 30 * 1000;
+                }
 
-            if (eventResponse == null)
-            {
-                eventResponse = eventRequest.GetResponse();
-                eventResponseStream = eventResponse.GetResponseStream();
-            }
+                if (eventResponse == null)
+                {
+                    eventResponse = eventRequest.GetResponse();
+                    eventResponseStream = eventResponse.GetResponseStream();
+                }
 
-            if (eventStreamReader == null)
-            {
-                eventStreamReader = new StreamReader(eventResponseStream);
-            }
+                if (eventStreamReader == null)
+                {
+                    eventStreamReader = new StreamReader(eventResponseStream);
+                }
 
-            OpenThread(ref eventEvents, ref threadEvents, new ThreadStart(startEvents));
+                OpenThread(ref eventEvents, ref threadEvents, new ThreadStart(startEvents));
+            }
         }
 
 
 
         public void DoneEvents(bool closingThread)
         {
-            if (eventRequest != null)
+            lock (sync)
             {
-                eventRequest.Abort();
-                eventRequest = null;
+                if (closingThread)
+                {
+                    // Адрес сбрасывается до Abort: без него поток чтения не переподключается сам
+                    // после обрыва чтения или закрытия потока ответа.
+                    request = null;
+                }
+
+                if (eventRequest != null)
+                {
+                    eventRequest.Abort();
+                    eventRequest = null;
+                }
             }
 
             if (closingThread)
             {
-                // Без адреса поток чтения не переподключается сам после закрытия потока ответа.
-                request = null;
                 CloseThread(ref eventEvents, ref threadEvents, 3000);
             }
 
-            if (eventStreamReader != null)
+            lock (sync)
             {
-                eventStreamReader.Close();
-                eventStreamReader.Dispose();
-                eventStreamReader = null;
-            }
+                if (eventStreamReader != null)
+                {
+                    eventStreamReader.Close();
+                    eventStreamReader.Dispose();
+                    eventStreamReader = null;
+                }
 
-            if (eventResponseStream != null)
-            {
-                eventResponseStream.Close();
-                eventResponseStream.Dispose();
-                eventResponseStream = null;
-            }
+                if (eventResponseStream != null)
+                {
+                    eventResponseStream.Close();
+                    eventResponseStream.Dispose();
+                    eventResponseStream = null;
+                }
 
-            if (eventResponse != null)
-            {   
-                eventResponse.Close();
-                eventResponse = null;
+                if (eventResponse != null)
+                {   
+                    eventResponse.Close();
+                    eventResponse = null;
+                }
             }
 
         }
@@ -182,6 +198,7 @@ namespace Brirarel.Client
                 }
                 else classEvent.NewLine(resp);
             }
+            else throw new Exception("eventStreamReader == null"); // переподключение не удалось: повторить
         }
 
         private void OpenThread(ref EventWaitHandle Event, ref Thread Thread, ThreadStart ThreadStart)
