@@ -117,6 +117,18 @@ public class DriverJobsTests
         Assert.Single(rig.Server.Requests, x => x.StartsWith("/event"));
         await Rig.Until(() => rig.Server.SendEvent("1", Guid.Parse(Rig.VideoLoss)) == 0, "event stream closed");
         rig.Server.Dispose();
+
+        // two reloads in a row, the second making the recorder inactive: the connection that the second stops while it
+        // connects reports no loss, and the stop closes the inactive recorder's event stream too
+        var inactive = await Rig.StartAsync();
+        await inactive.Connected();
+        await inactive.Run("param 3 AnalyticEnabled true");
+        await inactive.Run("param 2 IsActive false");
+        await inactive.Connected(2);
+        await inactive.Host.StopAsync();
+        Assert.Equal(0, inactive.Events(Rig.Recorder, (int)RegistratorEvents.ConnectionLose));
+        await Rig.Until(() => inactive.Server.SendEvent("1", Guid.Parse(Rig.VideoLoss)) == 0, "inactive recorder's event stream closed");
+        inactive.Server.Dispose();
     }
 
 

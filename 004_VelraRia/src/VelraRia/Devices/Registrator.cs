@@ -117,16 +117,14 @@ namespace VelraRia.Devices
 
         /// <summary>
         /// Unsubscribes before stopping the loop, so no server event reaches cameras while the
-        /// registrator is being torn down.
+        /// registrator is being torn down; the event stream is closed whether or not the device is
+        /// active, and only an active one reports the disconnect.
         /// </summary>
         public void DoDone()
         {
             _eventProcessor.OnEventMsg -= OnEventMsg;
             StopCommunication();
-            if (IsActive)
-            {
-                Disconnect(true);
-            }
+            Disconnect(IsActive);
             _restApi.Dispose();
 
         }
@@ -192,6 +190,8 @@ namespace VelraRia.Devices
                             // Cameras must get their state before State becomes Connected, so
                             // events arriving after subscription find initialised CameraInfo.
                             await InitAllCams(token);
+                            // DoDone during the connect: no event stream is opened after the stop.
+                            token.ThrowIfCancellationRequested();
                             State = RegistratorState.Connected;
                             _eventProcessor.InitEvents(this.HostName, this.RestPort.ToString(), Login, Password);
                             // Every reconnect adds this handler again; the -= on each disconnect
@@ -257,8 +257,9 @@ namespace VelraRia.Devices
                 }
                 catch (OperationCanceledException)
                 {
-                    // Cancellation ends the attempts and returns false; the loop then throws on
-                    // its next Task.Delay and exits.
+                    // A stop ends the attempts and reaches the loop, which exits without reporting
+                    // a lost connection; a request timeout ends them with false.
+                    token.ThrowIfCancellationRequested();
                     break; // Завершаем поток
                 }
                 catch (Exception ex)
