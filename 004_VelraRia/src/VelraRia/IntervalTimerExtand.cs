@@ -71,6 +71,9 @@ namespace VelraRia
 
         private void TimerCallBack(object obj)
         {
+            // The timer is stopped before the handler, so a Start or ChangeInterval made by the
+            // handler or by another thread while it runs schedules a new tick that is kept.
+            Stop(false);
             try
             {
                 // State is read when the tick fires, so the latest value set by ChangeInterval is
@@ -79,10 +82,6 @@ namespace VelraRia
             }
             catch (System.Exception)
             {
-            }
-            finally
-            {
-                Stop(false);
             }
         }
 
