@@ -191,7 +191,7 @@ namespace Brirarel.BastionPart
                     message = "Драйвер недоступен";
                 }
             // Speed is appended even to an empty URL; the viewer receives it either way.
-            var archiveObject = new ArchiveParameters((url + $"&speed={scale}"), NextStreamId, time)
+            var archiveObject = new ArchiveParameters((url + $"&speed={scale.ToString(CultureInfo.InvariantCulture)}"), NextStreamId, time)
             {
                 Muted = true,
                 Message = message
@@ -274,11 +274,10 @@ namespace Brirarel.BastionPart
         public async Task LoadDevicesAsync(IProgressObserver progress, CancellationToken token)
         {
             // The command lock keeps commands from running against half-loaded maps. The maps are
-            // emptied first, so lookups during the load find nothing rather than stale devices.
+            // replaced only once the load has finished, so lookups during the load, or after a
+            // failed one, find the previous devices.
             using (_proxy.LockProcessRockCommand())
             {
-                _allCameraMap.Clear();
-                _allRegistratorMap.Clear();
                 (Dictionary<int, CameraInfo> cameraMap, Dictionary<int, RegistratorInfo> registratorMap) =
                     await LoadDevices();
 

@@ -45,6 +45,11 @@ public class ArchiveTests
         await Rig.Until(() => rig.Host.Video.LastArchive.Time == time.AddMinutes(5), "seek");
         await rig.Run("rate 2");
         await Rig.Until(() => rig.Host.Video.LastArchive.Url.EndsWith("&speed=2"), "rate");
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+        await rig.Run("rate 0.5");
+        System.Globalization.CultureInfo.CurrentCulture = culture;
+        await Rig.Until(() => rig.Host.Video.LastArchive.Url.EndsWith("&speed=0.5"), "fractional rate on a comma-decimal workstation");
 
         await rig.Run($"archive 3,5 {Clock(DateTime.Now.AddHours(-2))}");
         await Rig.Until(() => rig.Shown("archive [2_5] Периметр") == 1, "list form");
