@@ -60,7 +60,7 @@ namespace Brirarel
 					return new Tuple<bool, CameraState>(true, CameraState.VideoLoss);
 
 				default:
-					Logger.LogDebug($"Неизвестное состояние камеры {stateId} - обратитесь в техническую поддержку", "Неизвестное состояние");
+					Logger.LogDebug("Неизвестное состояние", $"Неизвестное состояние камеры {stateId} - обратитесь в техническую поддержку");
 					return new Tuple<bool, CameraState>(false, CameraState.Unknown);
 			}
 		}
@@ -110,7 +110,7 @@ namespace Brirarel
 
 			var ipDigits = address.Split('.');
 			if (ipDigits.Length == 4
-				&& ipDigits.All(n => int.TryParse(n, out var _))
+				&& ipDigits.All(n => int.TryParse(n, System.Globalization.NumberStyles.None, null, out var _))
 				&& ipDigits.Select(int.Parse).All(n => n < 256))
 			{
 				return true;
