@@ -199,7 +199,15 @@ namespace BrirarelDrv.DriverHost
                 {
                     foreach (var registrator in _drvProt.RegistratorList)
                     {
-                        RestApiProxy.SetDateTime(registrator.HostName, registrator.RestPort, registrator.Login, registrator.Password);
+                        // A recorder that fails is logged and the others are still synchronised.
+                        try
+                        {
+                            RestApiProxy.SetDateTime(registrator.HostName, registrator.RestPort, registrator.Login, registrator.Password);
+                        }
+                        catch (Exception ex)
+                        {
+                            Utils.ErrorEvent($"ошибка синхронизации времени SetTime: {ex.Message}, source: {ex.Source}");
+                        }
                     }
                 }
             }
@@ -212,7 +220,7 @@ namespace BrirarelDrv.DriverHost
         /// <summary>
         /// Выполняет команду управления устройством
         /// </summary>
-        public void ControlDevice(int sdn, int actionCode, DeviceControlSourceEnum source, string parameters)
+        public async void ControlDevice(int sdn, int actionCode, DeviceControlSourceEnum source, string parameters)
         {
             try
             {
@@ -231,11 +239,11 @@ namespace BrirarelDrv.DriverHost
                                 // fragment, 89 arms and 90 disarms. 86 runs a PTZ preset and 94
                                 // runs a macro. Any other code is ignored.
                                 case 45:
-                                    { registrator.StopRecord(Guid.Parse(camera.GUIDC)); } break;
+                                    { await registrator.StopRecord(Guid.Parse(camera.GUIDC)); } break;
                                 case 41:
-                                    { registrator.StartRecord(Guid.Parse(camera.GUIDC)); } break;
+                                    { await registrator.StartRecord(Guid.Parse(camera.GUIDC)); } break;
                                 case 49:
-                                    { camera.RecordFragment(); } break;
+                                    { await camera.RecordFragment(); } break;
                                 case 89:
                                     {
                                         camera.CameraArmed();
@@ -256,16 +264,16 @@ namespace BrirarelDrv.DriverHost
                                         // with the remaining registrators.
                                         if (!int.TryParse(parameters, out var preset))
                                             continue;
-                                        // The returned task is not awaited, so errors from the
-                                        // preset request do not reach the catch below. The same
-                                        // applies to the macro call.
-                                        registrator.ExecutePtzPreset(preset, Guid.Parse(camera.GUIDC), 60);
+                                        // The request is awaited, so its errors reach the catch
+                                        // below and are logged. The same applies to the other
+                                        // requests.
+                                        await registrator.ExecutePtzPreset(preset, Guid.Parse(camera.GUIDC), 60);
                                     } break;
                                 case 94: //запуск макроса 
                                     {
                                         if (!int.TryParse(parameters, out var macrosNumber))
                                             continue;
-                                        registrator.RunMacros(Guid.Parse(camera.GUIDC), macrosNumber);
+                                        await registrator.RunMacros(Guid.Parse(camera.GUIDC), macrosNumber);
                                     }
                                     break;
                                 default: continue;
