@@ -21,7 +21,7 @@ namespace Brirarel.BastionPart
                 .As<IApplicationExtension>()
                 .As<IControlDeviceHandler>()
                 .As<IVideoArchive>()
-                .WithMetadata("DriverId", 377)
+                .WithMetadata("DriverId", DriverConst.DriverId)
                 .SingleInstance();
             // The common module supplies the net request proxy and the video control factory
             // dependencies.

@@ -63,7 +63,7 @@ namespace Brirarel.BastionPart
             if (actionCode != (int)CameraCommands.ShowArchive)
             {
                 IDevice device = _driversService.GetDevice(sdn);
-                if(!device.IsActive || device.State.AggregatedState.Code == 2 || device.State.AggregatedState.Code == 5)
+                if(!device.IsActive || device.State.AggregatedState.Code == (int)DeviceState.Not || device.State.AggregatedState.Code == (int)DeviceState.Trouble)
                 {
                     Logger.LogWarning(DebugName, "Camera in Unavailable or Trouble status. Live ControlDevice ignored");
                     return;

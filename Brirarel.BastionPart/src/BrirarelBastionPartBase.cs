@@ -79,7 +79,7 @@ namespace Brirarel.BastionPart
             _proxy = proxy;
             _driverInfoProxyPart = proxy.GetPart<IDriverInfoProxyPart>();
             _netRequestsProxy = netRequests;
-            _videoControl = videoControlSource(377);
+            _videoControl = videoControlSource(DriverConst.DriverId);
             _cts = new CancellationTokenSource();
 
             // The playing rate range 0.25 to 4 must match what the archive stream accepts as its
@@ -246,7 +246,7 @@ namespace Brirarel.BastionPart
             object sender,
             StructureChangedEventArgs args)
         {
-            if (!args.DriverInstanceListChanged && !args.HasDriverTypeStructureChanges(377))
+            if (!args.DriverInstanceListChanged && !args.HasDriverTypeStructureChanges(DriverConst.DriverId))
             {
                 return;
             }
@@ -293,7 +293,7 @@ namespace Brirarel.BastionPart
                 progress.Notify("Загрузка списка экземпляров драйвера", 0);
 
                 CacheableList<DriverInstance> driverInstances = await _driverInfoProxyPart
-                    .GetDriverInstanceListAsync(new DriverInstanceListFilter.ByDriverType(377), token)
+                    .GetDriverInstanceListAsync(new DriverInstanceListFilter.ByDriverType(DriverConst.DriverId), token)
                     .ConfigureAwait(false);
 
                 progress.Notify(0.1);
@@ -329,10 +329,10 @@ namespace Brirarel.BastionPart
                         // duplicate Sdn keeps the last device seen.
                         switch (device.DevType)
                         {
-                            case 1:
+                            case (int)DeviceType.Camera:
                                 cameraMap[device.Sdn] = new CameraInfo(device);
                                 break;
-                            case 26:
+                            case (int)DeviceType.Registrator:
                                 registratorMap[device.Sdn] = new RegistratorInfo(device);
                                 break;
                         }

@@ -19,7 +19,7 @@ namespace Brirarel.BastionPart
             builder.RegisterType<BrirarelBastionPartBase>()
                 .As<IApplicationExtension>()
                 .As<IVideoArchive>()
-                .WithMetadata("DriverId", 377)
+                .WithMetadata("DriverId", DriverConst.DriverId)
                 .SingleInstance();
             // The common module supplies the net request proxy the part's constructor depends on.
             builder.RegisterModule<BrirarelCommonModule>();

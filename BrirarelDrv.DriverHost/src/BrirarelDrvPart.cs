@@ -238,13 +238,13 @@ namespace BrirarelDrv.DriverHost
                                 // Action codes: 45 stops recording, 41 starts it, 49 records a
                                 // fragment, 89 arms and 90 disarms. 86 runs a PTZ preset and 94
                                 // runs a macro. Any other code is ignored.
-                                case 45:
+                                case (int)CameraCommands.StopRecord:
                                     { await registrator.StopRecord(Guid.Parse(camera.GUIDC)); } break;
-                                case 41:
+                                case (int)CameraCommands.StartRecord:
                                     { await registrator.StartRecord(Guid.Parse(camera.GUIDC)); } break;
-                                case 49:
+                                case (int)CameraCommands.RecordFragment:
                                     { await camera.RecordFragment(); } break;
-                                case 89:
+                                case (int)CameraCommands.Arm:
                                     {
                                         camera.CameraArmed();
                                         // The camera is armed first and the persisted state is
@@ -252,12 +252,12 @@ namespace BrirarelDrv.DriverHost
                                         // state stays unchanged.
                                         DevArmedControl.SetArmed(_stateObserver, camera.Sdn, true);
                                     } break;
-                                case 90:
+                                case (int)CameraCommands.Disarm:
                                     {
                                         camera.CameraDisArmed();
                                         DevArmedControl.SetArmed(_stateObserver, camera.Sdn, false);
                                     } break;
-                                case 86:
+                                case (int)CameraCommands.ExecutePreset:
                                     {
                                         // A parameter that is not an integer skips this
                                         // registrator without an error. The loop then carries on
@@ -269,7 +269,7 @@ namespace BrirarelDrv.DriverHost
                                         // requests.
                                         await registrator.ExecutePtzPreset(preset, Guid.Parse(camera.GUIDC), 60);
                                     } break;
-                                case 94: //запуск макроса 
+                                case (int)CameraCommands.UserAction: //запуск макроса 
                                     {
                                         if (!int.TryParse(parameters, out var macrosNumber))
                                             continue;
@@ -362,13 +362,13 @@ namespace BrirarelDrv.DriverHost
             // Only message id 3 counts as the registrator being connected; any other id marks all
             // of its cameras as disconnected. The NeedReconnect flag makes sure 91 (reconnected)
             // and 93 (lost) are raised once per transition, not on every repeat.
-            if (devState == 3)
+            if (devState == (int)RegistratorEvents.Connected)
             {
                 foreach (var camera in server.CameraList)
                 {
                     if (camera.NeedReconnect)
                     {
-                        CameraConnectedEvent?.Invoke(this, new Tuple<int, int>(camera.Sdn, 91));
+                        CameraConnectedEvent?.Invoke(this, new Tuple<int, int>(camera.Sdn, (int)CameraStates.Restarting));
                     }
                     camera.NeedReconnect = false;
                 }
@@ -379,7 +379,7 @@ namespace BrirarelDrv.DriverHost
                 {
                     if (!camera.NeedReconnect)
                     {
-                        CameraConnectedEvent?.Invoke(this, new Tuple<int, int>(camera.Sdn, 93));
+                        CameraConnectedEvent?.Invoke(this, new Tuple<int, int>(camera.Sdn, (int)CameraStates.Lost));
                     }
                     camera.NeedReconnect = true;
                 }
@@ -390,19 +390,19 @@ namespace BrirarelDrv.DriverHost
         {
             // States 1 and 3 mean connected and states 2 and 5 mean lost. Other states leave the
             // flag and the events unchanged.
-            if (devState == 1 || devState == 3)
+            if (devState == (int)CameraState.Normal || devState == (int)CameraState.VideoRestore)
             {
                 if (camera.NeedReconnect)
                 {
-                    CameraConnectedEvent?.Invoke(this, new Tuple<int, int>(camera.Sdn, 91));
+                    CameraConnectedEvent?.Invoke(this, new Tuple<int, int>(camera.Sdn, (int)CameraStates.Restarting));
                 }
                 camera.NeedReconnect = false;
             }
-            else if (devState == 2 || devState == 5)
+            else if (devState == (int)CameraState.VideoLoss || devState == (int)CameraState.Unknown)
             {
                 if (!camera.NeedReconnect)
                 {
-                    CameraConnectedEvent?.Invoke(this, new Tuple<int, int>(camera.Sdn, 93));
+                    CameraConnectedEvent?.Invoke(this, new Tuple<int, int>(camera.Sdn, (int)CameraStates.Lost));
                 }
                 camera.NeedReconnect = true;
             }
@@ -423,7 +423,7 @@ namespace BrirarelDrv.DriverHost
             if (_drvProt == null)
             {
                 // A missing protocol is reported as code 5 (ConnectionErrors.Loading).
-                return new Tuple<string, int>("", 5);
+                return new Tuple<string, int>("", (int)ConnectionErrors.Loading);
             }
 
             var hostName = info.ReadValue("HostName", "127.0.0.1");

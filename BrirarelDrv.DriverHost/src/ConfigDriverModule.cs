@@ -21,8 +21,8 @@ namespace BrirarelDrv.DriverHost
             builder.RegisterAssemblyComponents();
 
             //Регистрация именённых компонентов.
-            builder.RegisterType<ConfigImportExtension>().Keyed<IConfigImportExtension>((377, 1))
-                .Keyed<IConfigExternalSourceExtension>((377, 1)).InstancePerLifetimeScope();
+            builder.RegisterType<ConfigImportExtension>().Keyed<IConfigImportExtension>((DriverConst.DriverId, 1))
+                .Keyed<IConfigExternalSourceExtension>((DriverConst.DriverId, 1)).InstancePerLifetimeScope();
 
             //Регистрация модулей.
             builder.RegisterModule<BrirarelCommonModule>();

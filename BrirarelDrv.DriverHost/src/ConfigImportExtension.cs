@@ -1,6 +1,7 @@
 using ESprom.Taurus;
 using ESprom.Taurus.Drivers;
 using ESprom.Taurus.Roles.NetCenter.Drivers;
+using Brirarel;
 using Brirarel.NetRequests;
 using System;
 using System.IO;
@@ -80,21 +81,21 @@ namespace BrirarelDrv.DriverHost
                 {
                     // Statuses 1 to 3 each throw with code -17; only the message and the comment
                     // tell them apart.
-                    case 3:
+                    case (int)ConnectionErrors.ConnectionError:
                         var exception3 = new TaurusException(-17, "Проверьте настройки подключения, неверный IP-адрес или порт!");
                         exception3.Comments = "Ошибка подключения к видеорегистратору, неверный IP-адрес или порт.";
                         throw exception3;
-                    case 2:
+                    case (int)ConnectionErrors.AuthorizationError:
                         var exception2 = new TaurusException(-17, "Проверьте настройки подключения, неверный логин или пароль");
                         exception2.Comments = "Ошибка подключения к видеорегистратору, ошибка авторизации";
                         throw exception2;
-                    case 1:
+                    case (int)ConnectionErrors.UnknownError:
                         var exception1 = new TaurusException(-17, "Ошибка подлючения к видеорегистратору");
                         exception1.Comments = "При подключении к регистратору произошла неизвестная ошибка, обратитесь в техническую поддержку.";
                         throw exception1;
                     // Status 4 with null text falls through to the break and returns an empty
                     // stream, like an unknown status or a null result.
-                    case 4:
+                    case (int)ConnectionErrors.Connected:
                         if(result.Item1 != null){
                             return new MemoryStream(Encoding.UTF8.GetBytes(result.Item1));
                         }

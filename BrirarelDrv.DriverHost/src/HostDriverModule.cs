@@ -15,7 +15,7 @@ namespace BrirarelDrv.DriverHost
         protected override void Load(ContainerBuilder builder)
         {
             //Регистрация именённых компонентов.
-            builder.RegisterType<BrirarelDrvPart>().Keyed<IDriverInstance>(377);
+            builder.RegisterType<BrirarelDrvPart>().Keyed<IDriverInstance>(DriverConst.DriverId);
 
             //Регистрация модулей.
             builder.RegisterModule<BrirarelCommonModule>();
