@@ -11,26 +11,26 @@ namespace Brirarel.Client
 {
     class ClassEvent
     {
-        public const string Motion = "00000000-0000-0000-0000-000000000033";
+        public const string CameraConnectionLost = "00000000-0000-0000-0000-000000000033";
         public const string Connected = "8ee14b08-fc12-4b0f-a11b-3c859d4f4848";
-        public const string ConnectionLostShort = "e37ac864-824f-4848-bc25-7dc87fb145c7";
-        public const string ConnectionLostLong = "ec94ad4b-6df0-4cd7-b2f7-9b4eff7e6413";
+        public const string PenetrationOff = "e37ac864-824f-4848-bc25-7dc87fb145c7";
+        public const string ConnectionFailed = "ec94ad4b-6df0-4cd7-b2f7-9b4eff7e6413";
 
-        public const string AlarmInput = "B19168EA-F3BB-473D-96B8-E82D278B3E7E";
-        public const string UserAlarm = "8b5110f3-57d9-48f5-b3a2-ec698c9cff8d";
+        public const string InfraredTempDistMoveOn = "b19168ea-f3bb-473d-96b8-e82d278b3e7e";
+        public const string InfraredTempDistMoveOff = "8b5110f3-57d9-48f5-b3a2-ec698c9cff8d";
 
-        public const string MotionStarted = "eb0bb455-b85f-4ac4-851f-f30a11797579";
-        public const string MotionEndet = "E4B1F78D-35D6-4092-9FD8-72E66DE82E01";
+        public const string FalseAlarm = "eb0bb455-b85f-4ac4-851f-f30a11797579";
+        public const string PenetrationOn = "e4b1f78d-35d6-4092-9fd8-72e66de82e01";
 
-        public const string StaffInactive = "463fb0af-4273-40a1-bd42-90ce564d847a";
-        public const string SubjectAbandoned = "d99a411f-d0a6-42c4-b320-3c2dd0aa0821";
+        public const string NvtsDetectionOff = "463fb0af-4273-40a1-bd42-90ce564d847a";
+        public const string NvtsDetectionOn = "d99a411f-d0a6-42c4-b320-3c2dd0aa0821";
 
-        public const string FaceDetected = "d117a331-7aca-4202-ac47-02d33402f7b6";
-        public const string FaceDetectedExternal = "e019878b-b965-4e21-950b-45ed99f7369e";
+        public const string ThermalAnomalyOn = "d117a331-7aca-4202-ac47-02d33402f7b6";
+        public const string SvtsDetectionOn = "e019878b-b965-4e21-950b-45ed99f7369e";
         public const string PlateRecognition = "c9d6d086-c965-4cf8-aef6-85b3894e3a4a";
-        public const string TrackingEvent = "b0536c2f-2f09-4969-bf1a-9fb847b87d21";
-        public const string NoMaskEvent = "657129ca-ca95-4c20-8869-40e8fc910f50";
-        public const string SabotageEvent = "1ea1d5e9-5d33-4bfc-8c29-c934b0dbcefb";
+        public const string SvtsUDetectionOn = "b0536c2f-2f09-4969-bf1a-9fb847b87d21";
+        public const string SvtsUDetectionOff = "657129ca-ca95-4c20-8869-40e8fc910f50";
+        public const string SvtsDetectionOff = "1ea1d5e9-5d33-4bfc-8c29-c934b0dbcefb";
 
         private string timestamp;
         private string channelId;

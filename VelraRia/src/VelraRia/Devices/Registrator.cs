@@ -479,12 +479,12 @@ namespace VelraRia.Devices
                     time = time.Add(offset);
                 }
 
-                // Event type GUIDs are compared as lowercase strings, so the case labels must stay
-                // lowercase.
+                // Event type GUIDs are compared as lowercase strings, so the ClassEvent constants
+                // must stay lowercase.
                 string id = evnt.EventId.ToString().ToLower();
                 switch (id)
                 {
-                    case "00000000-0000-0000-0000-000000000033": // Потеря связи с камерой
+                    case ClassEvent.CameraConnectionLost: // Потеря связи с камерой
                         // Timeout is raised once until the camera's arrive flag is reset, so
                         // repeated link-loss events do not re-alarm.
                         if (cam.AlarmEnabled && !cam.GetEventArriveFlag())
@@ -493,14 +493,14 @@ namespace VelraRia.Devices
                             cam.SetEventArriveFlag();
                         }
                         break;
-                    case "eb0bb455-b85f-4ac4-851f-f30a11797579": // Детектор ложной тревоги
+                    case ClassEvent.FalseAlarm: // Детектор ложной тревоги
                         if (cam.AlarmEnabled)
                         {
                             cam.SetState(CameraState.FalseAlarm, time, false);
                         }
                         break;
 
-                    case "e4b1f78d-35d6-4092-9fd8-72e66de82e01": // Вторжение в зону детекции ВКЛ
+                    case ClassEvent.PenetrationOn: // Вторжение в зону детекции ВКЛ
                         if (cam.AlarmEnabled)
                         {
                             cam.SetState(CameraState.PenetrationOn, time, false);
@@ -508,51 +508,51 @@ namespace VelraRia.Devices
                         break;
                     // Connected, PenetrationOff and VideoLoss are set even when alarms are
                     // disabled; the other detector states are not.
-                    case "8ee14b08-fc12-4b0f-a11b-3c859d4f4848": // Подключение канала к серверу
+                    case ClassEvent.Connected: // Подключение канала к серверу
                         cam.SetState(CameraState.VideoRestore, time, true);
                         break;
 
-                    case "e37ac864-824f-4848-bc25-7dc87fb145c7": // Вторжение в зону детекции ОТК
+                    case ClassEvent.PenetrationOff: // Вторжение в зону детекции ОТК
                         cam.SetState(CameraState.PenetrationOff, time, false);
                         break;
-                    case "ec94ad4b-6df0-4cd7-b2f7-9b4eff7e6413": // Сбой подключения канала
+                    case ClassEvent.ConnectionFailed: // Сбой подключения канала
                         cam.SetState(CameraState.VideoLoss, time, false);
                         break;
-                    case "b19168ea-f3bb-473d-96b8-e82d278b3e7e": // Детектор тепловизионного перемещения ВКЛ
+                    case ClassEvent.InfraredTempDistMoveOn: // Детектор тепловизионного перемещения ВКЛ
                         if (cam.AlarmEnabled)
                         {
                             cam.SetState(CameraState.InfraredTempDistMoveOn, time, false);
                         }
                         break;
 
-                    case "8b5110f3-57d9-48f5-b3a2-ec698c9cff8d": // Детектор тепловизионного перемещения ОТК    
+                    case ClassEvent.InfraredTempDistMoveOff: // Детектор тепловизионного перемещения ОТК    
                         if (cam.AlarmEnabled)
                         {
                             cam.SetState(CameraState.InfraredTempDistMoveOff, time, false);
                         }
                         break;
-                    case "d99a411f-d0a6-42c4-b320-3c2dd0aa0821": // Начало детектирования НВТС
+                    case ClassEvent.NvtsDetectionOn: // Начало детектирования НВТС
                         cam.SendBastionAnalyticMsg(AnalyticEventType_brirarel.NvtsDetectionOn, time);
                         break;
-                    case "463fb0af-4273-40a1-bd42-90ce564d847a": // Окончание детектирования НВТС
+                    case ClassEvent.NvtsDetectionOff: // Окончание детектирования НВТС
                         cam.SendBastionAnalyticMsg(AnalyticEventType_brirarel.NvtsDetectionOff, time);
                         break;
                     // A thermal anomaly start is reported as an SVTS detection start; there is no
                     // matching end case.
-                    case "d117a331-7aca-4202-ac47-02d33402f7b6": // Начало детектирования тепловой аномалии
-                    case "e019878b-b965-4e21-950b-45ed99f7369e": // Начало детектирования СВТС
+                    case ClassEvent.ThermalAnomalyOn: // Начало детектирования тепловой аномалии
+                    case ClassEvent.SvtsDetectionOn: // Начало детектирования СВТС
                         cam.SendBastionAnalyticMsg(AnalyticEventType_brirarel.SvtsDetectionOn, time);
                         break;
-                    case "c9d6d086-c965-4cf8-aef6-85b3894e3a4a": // Распознавание автомобильного номера
+                    case ClassEvent.PlateRecognition: // Распознавание автомобильного номера
                         cam.SendBastionNumberMsg(time, evnt.Numberplate);
                         break;
-                    case "b0536c2f-2f09-4969-bf1a-9fb847b87d21": // Начало детектирования СВТС-У
+                    case ClassEvent.SvtsUDetectionOn: // Начало детектирования СВТС-У
                         cam.SendBastionAnalyticMsg(AnalyticEventType_brirarel.SvtsUDetectionOn, time);
                         break;
-                    case "657129ca-ca95-4c20-8869-40e8fc910f50": // Окончание детектирования СВТС-У
+                    case ClassEvent.SvtsUDetectionOff: // Окончание детектирования СВТС-У
                         cam.SendBastionAnalyticMsg(AnalyticEventType_brirarel.SvtsUDetectionOff, time);
                         break;
-                    case "1ea1d5e9-5d33-4bfc-8c29-c934b0dbcefb": // Окончание детектирования СВТС
+                    case ClassEvent.SvtsDetectionOff: // Окончание детектирования СВТС
                         cam.SendBastionAnalyticMsg(AnalyticEventType_brirarel.SvtsDetectionOff, time);
                         break;
                 }
