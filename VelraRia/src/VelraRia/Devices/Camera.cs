@@ -8,12 +8,12 @@ using ESprom.Taurus.Roles.NetCenter;
 namespace VelraRia.Devices
 {
     /// <summary>
-    /// Holds the owning registrator and event sink, set by CameraInizializeEvents after
+    /// Holds the owning registrator and event sink, set by CameraInitializeEvents after
     /// construction.
     /// </summary>
     public class Camera : CameraInfo
     {
-        private Registrator Device;
+        private Registrator _registrator;
 
         IBrirarelEvents _events;
         public Camera(Device device) : base(device)
@@ -25,15 +25,15 @@ namespace VelraRia.Devices
         /// Returns false without storing anything when no registrator is given; the events argument
         /// is stored without a check.
         /// </summary>
-        public async Task<bool> CameraInizializeEvents(IBrirarelEvents events, Registrator device)
+        public async Task<bool> CameraInitializeEvents(IBrirarelEvents events, Registrator registrator)
         {
-            if (device == null)
+            if (registrator == null)
             {
                 return false;
             }
 
             _events = events;
-            Device = device;
+            _registrator = registrator;
 
             return true;
         }
@@ -96,7 +96,7 @@ namespace VelraRia.Devices
             }
         }
 
-        public Task<bool> RecordFragment() => Device.StartRecordFragment(Guid.Parse(GUIDC));
+        public Task<bool> RecordFragment() => _registrator.StartRecordFragment(Guid.Parse(GUIDC));
 
         public void CameraArmed()
         {

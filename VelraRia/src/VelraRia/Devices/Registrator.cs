@@ -97,7 +97,7 @@ namespace VelraRia.Devices
                             // Guid.Parse throws on a malformed GUIDC, and Add throws on a
                             // duplicate; either one skips only that camera.
                             _usedCams.Add(Guid.Parse(cam.GUIDC), cam);
-                            _ = cam.CameraInizializeEvents(_IEvents, this);
+                            _ = cam.CameraInitializeEvents(_IEvents, this);
                         }
                     }
                     catch (Exception ex)
@@ -250,10 +250,10 @@ namespace VelraRia.Devices
             {
                 try
                 {
-                    var temp = (await _restApi.GetDateTime(HostName, RestPort, token));
+                    var serverTime = await _restApi.GetDateTime(HostName, RestPort, token);
                     // A null reply returns false at once without retrying; only exceptions lead to
                     // another attempt.
-                    return temp != null;
+                    return serverTime != null;
                 }
                 catch (OperationCanceledException)
                 {
@@ -298,8 +298,8 @@ namespace VelraRia.Devices
             {
                 try
                 {
-                    var temp = await _restApi.GetDateTime(HostName, RestPort, token);
-                    if (temp != null || token.IsCancellationRequested)
+                    var serverTime = await _restApi.GetDateTime(HostName, RestPort, token);
+                    if (serverTime != null || token.IsCancellationRequested)
                         return;
                 }
                 catch (OperationCanceledException)
@@ -399,19 +399,19 @@ namespace VelraRia.Devices
 
                 foreach (var cam in _usedCams.Values)
                 {
-                    var temp = GetAvailableCam(Guid.Parse(cam.GUIDC));
-                    if (temp != null)
+                    var availableCam = GetAvailableCam(Guid.Parse(cam.GUIDC));
+                    if (availableCam != null)
                     {
                         // The shared CamInfo object is assigned, so the state changes below also
                         // change the entry in _availableCamsInfo.
-                        cam.CameraInfo = temp;
-                        if (!temp.Enabled)
+                        cam.CameraInfo = availableCam;
+                        if (!availableCam.Enabled)
                         {
                             cam.CameraInfo.State = CameraState.IsNotActive;
                         }
                         else
                         {
-                            cam.CameraInfo.State = temp.State;
+                            cam.CameraInfo.State = availableCam.State;
                         }
 
                         if (cam.CameraInfo.State != CameraState.VideoLoss
@@ -434,26 +434,26 @@ namespace VelraRia.Devices
         /// <summary>
         /// Получение камеры из списка доступных
         /// </summary>
-        /// <param name="input"></param>
+        /// <param name="channelId"></param>
         /// <returns></returns>
-        public CamInfo_brirarel? GetAvailableCam(Guid input)
+        public CamInfo_brirarel? GetAvailableCam(Guid channelId)
         {
             CamInfo_brirarel? result = null;
 
             lock (_availableCamsInfo)
             {
                 // TryGetValue leaves result null when the GUID is unknown.
-                _availableCamsInfo?.TryGetValue(input, out result);
+                _availableCamsInfo?.TryGetValue(channelId, out result);
             }
             return result;
         }
         /// <summary>
         /// Reads _usedCams without a lock; it is only filled in Initialize.
         /// </summary>
-        public Camera? GetUsedCam(Guid input)
+        public Camera? GetUsedCam(Guid channelId)
         {
             Camera? result = null;
-            _usedCams?.TryGetValue(input, out result);
+            _usedCams?.TryGetValue(channelId, out result);
 
             return result;
         }
@@ -606,42 +606,42 @@ namespace VelraRia.Devices
 
         #region REST команды PTZ
 
-        public Task<bool> ExecutePtzCommand(Brirarel.PtzCommand cmd, Guid cameraInput, int speed)
+        public Task<bool> ExecutePtzCommand(Brirarel.PtzCommand cmd, Guid channelId, int speed)
         {
             // Uses the connection loop's token, so commands are cancelled when communication
             // stops; calling before start or after stop throws on the null source.
-            return _restApi.SendPtzCommand(HostName, RestPort, cameraInput, RestApiProxy.ParsePtzCmd(cmd, speed), _connectCts.Token);
+            return _restApi.SendPtzCommand(HostName, RestPort, channelId, RestApiProxy.ParsePtzCmd(cmd, speed), _connectCts.Token);
         }
 
-        public Task<bool> ExecutePtzPreset(int preset, Guid cameraInput, int speed)
+        public Task<bool> ExecutePtzPreset(int preset, Guid channelId, int speed)
         {
-            return _restApi.SendPtzPreset(HostName, RestPort, cameraInput, preset, _connectCts.Token);
+            return _restApi.SendPtzPreset(HostName, RestPort, channelId, preset, _connectCts.Token);
         }
         #endregion
 
         #region REST команды
-        public Task<bool> StartRecord(Guid camInput)
+        public Task<bool> StartRecord(Guid channelId)
         {
-            return _restApi.SendStartStopRecord(HostName, RestPort, camInput, true, _connectCts.Token);
+            return _restApi.SendStartStopRecord(HostName, RestPort, channelId, true, _connectCts.Token);
         }
-        public Task<bool> StopRecord(Guid camInput)
+        public Task<bool> StopRecord(Guid channelId)
         {
-            return _restApi.SendStartStopRecord(HostName, RestPort, camInput, false, _connectCts.Token);
-        }
-
-        public Task<bool> StartRecordFragment(Guid camInput)
-        {
-            return _restApi.SendStartRecordFragment(HostName, RestPort, camInput, true, _connectCts.Token);
+            return _restApi.SendStartStopRecord(HostName, RestPort, channelId, false, _connectCts.Token);
         }
 
-        public Task<bool> RunMacros(Guid camInput, int macrosIndex)
+        public Task<bool> StartRecordFragment(Guid channelId)
         {
-           return _restApi.SendRunMacros(HostName, RestPort, macrosIndex, camInput, _connectCts.Token);
+            return _restApi.SendStartRecordFragment(HostName, RestPort, channelId, true, _connectCts.Token);
         }
 
-        public Task<ArchiveRecordInfo?> GetArchiveIntervals(Guid camInput, DateTime start, DateTime end)
+        public Task<bool> RunMacros(Guid channelId, int macrosIndex)
         {
-            return _restApi.GetArchiveIntervals(HostName, RestPort, camInput, start, end, _connectCts.Token);
+           return _restApi.SendRunMacros(HostName, RestPort, macrosIndex, channelId, _connectCts.Token);
+        }
+
+        public Task<ArchiveRecordInfo?> GetArchiveIntervals(Guid channelId, DateTime start, DateTime end)
+        {
+            return _restApi.GetArchiveIntervals(HostName, RestPort, channelId, start, end, _connectCts.Token);
         }
 
         #endregion
