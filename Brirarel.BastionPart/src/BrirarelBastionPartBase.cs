@@ -97,10 +97,10 @@ namespace Brirarel.BastionPart
             SettingFactory.RegisterUpdateHandler<SplitScreenSettings>(OnLocalSettingsChanged);
         }
 
-        protected string GetLiveVideoUrl(RegistratorInfo registrator, Guid cameraAddress)
+        protected string GetLiveVideoUrl(RegistratorInfo registrator, Guid channelId)
         {
                 return $"rtsp://{registrator.HostName}:{registrator.RtspPort}/rtsp" +
-                       $"?channelid={cameraAddress}" +
+                       $"?channelid={channelId}" +
                        $"&login={registrator.Login}" +
                        $"&password={BrirarelCommon.GetEncodedPassword(registrator.Password)}";
         }
@@ -108,10 +108,10 @@ namespace Brirarel.BastionPart
         /// <summary>
         /// The scale argument is not used here; the caller appends the speed parameter itself.
         /// </summary>
-        protected string GetArchiveUrl(RegistratorInfo registrator, Guid cameraAddress, DateTime time, double scale)
+        protected string GetArchiveUrl(RegistratorInfo registrator, Guid channelId, DateTime time, double scale)
         {
             return $"rtsp://{registrator.HostName}:{registrator.RtspPort}/rtsp" +
-                   $"?channelid={cameraAddress}" +
+                   $"?channelid={channelId}" +
                    $"&login={registrator.Login}" +
                    $"&password={BrirarelCommon.GetEncodedPassword(registrator.Password)}" +
                    $"&mode=archive" +
@@ -319,11 +319,11 @@ namespace Brirarel.BastionPart
                     var nestedProgress = new NestedProgressObserver(progress, instanceRatio);
                     nestedProgress.Notify("Загрузка устройств (" + name + ")");
 
-                    var t = await deviceTaskOut.ConfigureAwait(false);
+                    var devices = await deviceTaskOut.ConfigureAwait(false);
 
                     nestedProgress.Notify(0.5);
 
-                    foreach (var device in t)
+                    foreach (var device in devices)
                     {
                         // DevType 1 is a camera and 26 is a recorder; other types are ignored. A
                         // duplicate Sdn keeps the last device seen.

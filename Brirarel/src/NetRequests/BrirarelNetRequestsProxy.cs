@@ -50,14 +50,14 @@ namespace Brirarel.NetRequests
 			var dto = new GetRegistratorInfoDto(info);
 
 			// создаем запрос, который сможет обработать драйвер
-			var bytes = new DriverInstanceCallRequest(din, default(RequestType),
+			var request = new DriverInstanceCallRequest(din, default(RequestType),
 				nameof(GetRegistratorInfo))
 			{
 				Data = Newtonsoft.Json.JsonConvert.SerializeObject(dto, Proto.JsonSerializerSettings)
 			};
 
 			// отправляем, получаем ответ, десериализуем и возвращаем
-			var result = await _proxy.SendRequestAsync(bytes, token).ConfigureAwait(false);
+			var result = await _proxy.SendRequestAsync(request, token).ConfigureAwait(false);
 			return Newtonsoft.Json.JsonConvert.DeserializeObject<Tuple<string, int>>(result.Body,
 				Proto.JsonSerializerSettings);
 		}
@@ -153,9 +153,9 @@ namespace Brirarel.NetRequests
 					}
 
 					// The map entry is added only when the first delegate is attached.
-					var useLess = _cameraConnectedEvent == null;
+					var isFirstHandler = _cameraConnectedEvent == null;
 					_cameraConnectedEvent += value;
-					if (useLess)
+					if (isFirstHandler)
 					{
 						_eventHandlersMap[nameof(CameraConnectedEvent)] = HandleCameraConnectedEvent;
 					}

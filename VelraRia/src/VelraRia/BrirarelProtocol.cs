@@ -138,39 +138,39 @@ namespace VelraRia
             var config = new XElement("Config", "");
             try
             {
-                var parme = new XElement("Params");
+                var regParams = new XElement("Params");
 
-                var Reg = new XElement("Node", new XAttribute("DevType", (int)DeviceType.Registrator), new XAttribute("Address", _lastAddr), new XAttribute("Name", "Видеорегистратор 01"));           
+                var regNode = new XElement("Node", new XAttribute("DevType", (int)DeviceType.Registrator), new XAttribute("Address", _lastAddr), new XAttribute("Name", "Видеорегистратор 01"));           
                 // An empty list throws here (FirstOrDefault gives null), which lands in the catch
                 // and returns the error text.
-                Guid RegId = info.FirstOrDefault().RegistratorId;
-                parme.Add(new XElement("Param", new XAttribute("ID", "GUIDR"), RegId.ToString()));
+                Guid regId = info.FirstOrDefault().RegistratorId;
+                regParams.Add(new XElement("Param", new XAttribute("ID", "GUIDR"), regId.ToString()));
 
-                var CamArray = new List<XElement>();
+                var camNodes = new List<XElement>();
 
                 foreach (var el in info)
                 {
-                    var cam_parme = new XElement("Params");
-                    var cam_el = new XElement("Node", new XAttribute("DevType", (int)DeviceType.Camera), new XAttribute("Address", el.Input), new XAttribute("Name", el.Name));
+                    var camParams = new XElement("Params");
+                    var camNode = new XElement("Node", new XAttribute("DevType", (int)DeviceType.Camera), new XAttribute("Address", el.Input), new XAttribute("Name", el.Name));
 
                     // Disconnected and IsActive are always opposite values, both taken from
                     // Enabled.
-                    cam_parme.Add(new XElement("Param", new XAttribute("ID", "Disconnected"), !el.Enabled));
+                    camParams.Add(new XElement("Param", new XAttribute("ID", "Disconnected"), !el.Enabled));
 
                     var active = new XElement("Param", new XAttribute("ID", "IsActive"), el.Enabled);
-                    cam_parme.Add(active);
+                    camParams.Add(active);
 
-                    cam_parme.Add(new XElement("Param", new XAttribute("ID", "IsPtz"), el.IsPtz));
+                    camParams.Add(new XElement("Param", new XAttribute("ID", "IsPtz"), el.IsPtz));
 
-                    cam_parme.Add(new XElement("Param", new XAttribute("ID", "GUIDC"), el.Id.ToString()));
+                    camParams.Add(new XElement("Param", new XAttribute("ID", "GUIDC"), el.Id.ToString()));
 
-                    cam_el.Add(cam_parme);
+                    camNode.Add(camParams);
 
-                    CamArray.Add(cam_el);
+                    camNodes.Add(camNode);
                 }
 
-                config.Add(parme);
-                config.Add(CamArray);
+                config.Add(regParams);
+                config.Add(camNodes);
 
                 return config.ToString();
             }
