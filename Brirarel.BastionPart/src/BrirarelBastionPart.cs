@@ -40,7 +40,7 @@ namespace Brirarel.BastionPart
             _netRequestsProxy.ExecutePtzCommand(
                 camera.Din,
                 camera.Sdn,
-               (PtzCommand)command,
+               command,
                data 
            );
         }

@@ -347,8 +347,7 @@ namespace Brirarel.BastionPart
 
         private void OnLocalSettingsChanged()
         {
-            var newValue = SettingFactory.Load<SplitScreenSettings>(false);
-            _settings = newValue;
+            _settings = SettingFactory.Load<SplitScreenSettings>(false);
         }
         
         /// <summary>

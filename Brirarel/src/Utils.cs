@@ -144,12 +144,8 @@ namespace Brirarel
 		/// </summary>
 		public static T DeserializeFromStream<T>(Stream stream, out string msg)
 		{
-			var serializer = new JsonSerializer();
-
 			msg = StreamToText(stream);
-			var res = JsonConvert.DeserializeObject<T>(msg);
-
-			return res;
+			return JsonConvert.DeserializeObject<T>(msg);
 		}
 
 		/// <summary>
@@ -159,8 +155,7 @@ namespace Brirarel
 		{
 			using (var sr = new StreamReader(stream))
 			{
-				var res = sr.ReadToEnd();
-				return res;
+				return sr.ReadToEnd();
 			}
 		}
 	}

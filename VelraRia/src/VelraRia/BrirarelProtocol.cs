@@ -157,8 +157,7 @@ namespace VelraRia
                     // Enabled.
                     camParams.Add(new XElement("Param", new XAttribute("ID", "Disconnected"), !el.Enabled));
 
-                    var active = new XElement("Param", new XAttribute("ID", "IsActive"), el.Enabled);
-                    camParams.Add(active);
+                    camParams.Add(new XElement("Param", new XAttribute("ID", "IsActive"), el.Enabled));
 
                     camParams.Add(new XElement("Param", new XAttribute("ID", "IsPtz"), el.IsPtz));
 
